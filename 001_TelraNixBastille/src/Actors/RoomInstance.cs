@@ -1,0 +1,323 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Audio;
+using TelraNix.Engine;
+using TelraNix.Engine.Audio;
+using TelraNix.Bastille;
+using TelraNix.Bastille.Actors;
+using TelraNix.Bastille.Actors.Kinematics;
+using TelraNix.Bastille.Actors.Dynamics;
+using TelraNix.Bastille.LevelData;
+
+namespace TelraNix.Bastille.Actors
+{
+    public class RoomInstance : Control, TelraNix.Engine.IWorldService
+    {
+        #region Private Fields
+        
+        private readonly ISoundEffectsService AudioService;
+
+        private readonly CollisionService CollisionProvider;
+
+        private readonly PowerPlant PowerPlant;
+
+        private readonly RailSystem RailSystem;
+
+        private readonly IStoryTextService StoryTextService;
+
+        private readonly List<Actor> Actors = new List<Actor>();
+        private readonly List<Actor> NextActors = new List<Actor>();
+        private readonly List<Actor> ExpiredActors = new List<Actor>();
+
+        private Dictionary<Sfx, SoundEffectInstance> _soundInstanceTable = new Dictionary<Sfx, SoundEffectInstance> { };
+        private List<Sfx> _loopingSoundsPlayingThisFrame = new List<Sfx> { };
+        private List<Sfx> _loopingSoundsToRemove = new List<Sfx> { };
+        private List<ILoopingSoundEmitter> _loopingSoundEmitters = new List<ILoopingSoundEmitter> { };
+        #endregion
+
+        #region Public Interface
+        
+        public event DoorEventHandler PlayerEnteredDoor;
+
+        public RoomInstance(
+            Microsoft.Xna.Framework.Game game,
+            int screenWidthInTiles, 
+            int screenHeightInTiles)
+        {
+            StoryTextService = this.Game.Services.GetService(typeof(IStoryTextService))
+                as IStoryTextService;
+            AudioService = this.Game.Services.GetService(typeof(ISoundEffectsService))
+                as ISoundEffectsService;
+
+            CollisionProvider = new CollisionService(screenWidthInTiles, screenHeightInTiles);
+            PowerPlant = new PowerPlant(7);
+            RailSystem = new RailSystem();
+
+            Width = screenWidthInTiles * 16;
+            Height = screenHeightInTiles * 16;
+            EnabledChanged += RoomInstance_EnabledChanged;
+            
+            Clear();
+        }
+
+        void RoomInstance_EnabledChanged(object sender, EventArgs e)
+        {
+            if (!Enabled)
+            {
+                InputProvider.LockedPlayerController.SuspendEntityInput = true;
+                foreach (var instance in _soundInstanceTable.Values)
+                {
+                    instance.Pause();
+                }
+            }
+            else
+            {
+                InputProvider.LockedPlayerController.SuspendEntityInput = false;
+                foreach (var instance in _soundInstanceTable.Values)
+                {
+                    instance.Resume();
+                }
+            }
+        }
+
+        public void LoadFromDefinition(RoomDef roomDef, GameState gameState)
+        {
+            if (!_cleared)
+                Clear();
+            roomDef.PopulateActorList(NextActors, false);
+            _gameState = gameState;
+            _cleared = false;
+        }
+
+        public void Clear()
+        {
+            _roomExit = null;
+            StoryTextService.ClearTextProviders();
+            CollisionProvider.ClearBodies();
+            PowerPlant.DisconnectAll();
+            ExpiredActors.Clear();
+            NextActors.Clear();
+            Actors.Clear();
+            RailSystem.Clear();
+            _loopingSoundEmitters.Clear();
+            foreach (var instance in _soundInstanceTable.Values)
+                instance.Stop();
+            _soundInstanceTable.Clear();
+            _cleared = true;
+        }
+
+        public bool HasMousePickup
+        {
+            get
+            {
+                foreach (var actor in Actors)
+                {
+                    if (actor is MousePickup && !(actor as MousePickup).AlreadyPickedUp)
+                        return true;
+                }
+                return false;
+            }
+        }
+
+        public int GetGemsRemaining()
+        {
+            int total = 0;
+            foreach (var actor in Actors)
+            {
+                if (actor is SoulSprite && (actor as SoulSprite).TargetActor is RoomExit)
+                    ++total;
+                if (actor is PickupGem)
+                    ++total;
+                else if (actor is SleepingSheep && !(actor as SleepingSheep).Awake)
+                    ++total;
+            }
+            return total;
+        }
+
+        public bool ActivatePersistentSwitch
+        {
+            get;
+            set;
+        }
+
+        public void TryEnterDoor(Door door, Creature creature)
+        {
+            if (PlayerEnteredDoor != null)
+                PlayerEnteredDoor(door, creature);
+        }
+
+        public Creature GetHeroOnSamePlaneVisible(Creature lookingCreature)
+        {
+            foreach (var actor in Actors)
+            {
+                var creature = actor as Creature;
+                if (creature == null || creature.Faction != CreatureFactions.Hero)
+                    continue;
+                if (lookingCreature.Facing == Directions.Left)
+                {
+                    if (creature.Body.XScreenPixels > lookingCreature.Body.XScreenPixels)
+                        continue;
+                }
+                else
+                {
+                    if (creature.Body.XScreenPixels < lookingCreature.Body.XScreenPixels)
+                        continue;
+                }
+                if (lookingCreature.Body.YScreenPixels <= creature.Body.YScreenPixels + 8 &&
+                    lookingCreature.Body.YScreenPixels >= creature.Body.YScreenPixels - 8 &&
+                    CollisionProvider.LineOfSightBetweenBodies(lookingCreature.Body, creature.Body))
+                {
+                    return creature;
+                }
+            }
+            return null;
+        }
+
+        public void AddActor(Actor actor)
+        {
+            NextActors.Add(actor);
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            AssignNextActors();
+            RemoveExpiredActors();
+            CollisionProvider.Update();
+
+            foreach (var actor in Actors)
+                actor.SetIntention();
+            foreach (var actor in Actors)
+                actor.ValidateIntention();
+
+            #region Sound Effects
+            _loopingSoundsPlayingThisFrame.Clear();
+            _loopingSoundsToRemove.Clear();
+            foreach (var soundEmitter in _loopingSoundEmitters)
+            {
+                if (soundEmitter.IsMakingSound)
+                {
+                    if (!_loopingSoundsPlayingThisFrame.Contains(soundEmitter.EmitterSound))
+                        _loopingSoundsPlayingThisFrame.Add(soundEmitter.EmitterSound);
+                    if (!_soundInstanceTable.ContainsKey(soundEmitter.EmitterSound))
+                    {
+                        _soundInstanceTable[soundEmitter.EmitterSound] = soundEmitter.EmitterSound.Play();
+                    }
+                }
+            }
+            foreach (var sfx in _soundInstanceTable.Keys)
+            {
+                if (!_loopingSoundsPlayingThisFrame.Contains(sfx))
+                {
+                    _soundInstanceTable[sfx].Stop();
+                    _loopingSoundsToRemove.Add(sfx);
+                }
+            }
+            foreach (var sfx in _loopingSoundsToRemove)
+            {
+                _soundInstanceTable.Remove(sfx);
+            }
+            #endregion
+
+            foreach (var actor in Actors)
+                actor.UpdateGraphics();
+            
+            base.Update(gameTime);
+        }
+
+        private void AssignNextActors()
+        {
+            foreach (var actor in NextActors)
+            {
+                if (!actor.IsExpired)
+                {
+                    actor.WorldService = this;
+                    CollisionProvider.AddBody(actor.Body);
+                    if (actor is PoweredActor)
+                        PowerPlant.ConnectRelay((actor as PoweredActor).Relay, (actor as PoweredActor).GroupID);
+                    if (actor is IRailConsumer)
+                        (actor as IRailConsumer).RailProvider = RailSystem;
+                    if (actor is IRailProvider)
+                        RailSystem.AddRail(actor as IRailProvider);
+                    if (actor is IStoryTextProvider)
+                        StoryTextService.AddStoryProvider(actor as IStoryTextProvider);
+                    if (actor is RoomExit)
+                    {
+                        (actor as RoomExit).HostRoom = this;
+                        _roomExit = actor;
+                    }
+                    if (actor is ScarabLink)
+                        (actor as ScarabLink).HostRoom = this;
+                    if (actor is RegionEntrance)
+                        (actor as RegionEntrance).GameState = _gameState;
+                    if (actor is RescuedSheep)
+                        (actor as RescuedSheep).GameState = _gameState;
+                    if (actor is SheepTablet)
+                        (actor as SheepTablet).GameState = _gameState;
+                    if (actor is ILoopingSoundEmitter)
+                        _loopingSoundEmitters.Add(actor as ILoopingSoundEmitter);
+                    if (actor is MousePickup && SceneManager.ActionSceneInstance.InfiniteHatMode)
+                    {
+                        actor.Destroy();
+                    }
+                    Actors.Add(actor);
+                }
+            }
+            NextActors.Clear();
+        }
+
+        public Actor GetRoomExit()
+        {
+            return _roomExit;
+        }
+
+        public event EventHandler PersistentSwitchActivated;
+        private bool _cleared;
+        private GameState _gameState;
+        private Actor _roomExit;
+
+        private void RoomInstance_Activated(object sender, EventArgs e)
+        {
+            if (PersistentSwitchActivated != null)
+                PersistentSwitchActivated(this, null);
+        }
+
+        private void RemoveExpiredActors()
+        {
+            foreach (var actor in Actors)
+                if (actor.IsExpired)
+                    ExpiredActors.Add(actor);
+            foreach (var actor in ExpiredActors)
+            {
+                Actors.Remove(actor);
+                CollisionProvider.RemoveBody(actor.Body);
+                if (actor is PoweredActor)
+                    PowerPlant.DisconnectRelay((actor as PoweredActor).Relay, (actor as PoweredActor).GroupID);
+            }
+            ExpiredActors.Clear();
+        }
+
+        public bool IsCleared { get { return _cleared; } }
+
+        public Color BackgroundColor;
+
+        public override void Draw(GameTime gameTime)
+        {
+            Color c = _cleared ? Color.Black : BackgroundColor;
+            GraphicsProvider.DrawSolidRectangle(MyArea, c, SpriteLayers.RoomBackground);
+            foreach (var actor in Actors)
+                actor.Draw();
+            base.Draw(gameTime);
+        }
+
+        public override string ToString()
+        {
+            return "Actors: " + Actors.Count + ", " +
+                "CollisionProvider: " + CollisionProvider.ToString();
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using OpenTK.Graphics;
+
+namespace OpenTK.Graphics
+
+{
+    public class GraphicsContext
+    {
+        public GraphicsContext()
+        {
+        }
+
+        public static IntPtr CurrentContext { get; set; }
+        public static bool ErrorChecking { get; set; }
+    }
+}
