@@ -16,22 +16,22 @@ namespace TelraNix.Bastille
 
     public enum MovementAxis
     {
-        X,
-        Y
+        Horizontal,
+        Vertical
     }
 
     public enum RoomBoundsState
     {
-        WithinRoom,
-        PartiallyLeavingRoom,
-        CompletelyLeftRoom
+        None,
+        EnteredPartially,
+        EnteredFully
     }
 
     public enum ZoomerTypes
     {
-        None,
-        CanWalkUpWalls,
-        CanWalkOnCeilings
+        Ground,
+        Right, // climbs walls
+        Left // climbs walls and ceilings
     }
 
     public enum RotationDirections
@@ -44,10 +44,10 @@ namespace TelraNix.Bastille
 
     public enum FeetSupportedStatuses
     {
-        NeitherFoot,
-        LeftFootOnly,
-        RightFootOnly,
-        BothFeet
+        Unsupported,
+        LeftSupported,
+        RightSupported,
+        FullySupported
     }
 
     public static class Extensions
@@ -198,10 +198,10 @@ namespace TelraNix.Bastille
             {
                 case Directions.Up:
                 case Directions.Down:
-                    return MovementAxis.Y;
+                    return MovementAxis.Vertical;
                 case Directions.Left:
                 case Directions.Right:
-                    return MovementAxis.X;
+                    return MovementAxis.Horizontal;
                 default:
                     throw new ArgumentException();
             }

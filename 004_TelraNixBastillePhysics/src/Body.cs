@@ -268,7 +268,7 @@ namespace TelraNix.Bastille.Physics
         protected int _velocityLastFrameY;
 		public virtual void MoveWithVelocity(MovementAxis axis)
 		{
-			if (axis == MovementAxis.X)
+			if (axis == MovementAxis.Horizontal)
 			{
 				if (this._velocityX == 0 && this._xSubPixelsToNudgeThisFrame == 0 && !this.IsSupported)
 				{
@@ -303,7 +303,7 @@ namespace TelraNix.Bastille.Physics
 		}
 		public void Bounce(MovementAxis axis)
 		{
-			if (axis == MovementAxis.X)
+			if (axis == MovementAxis.Horizontal)
 			{
 				if (Math.Abs(this.VelocityX) < 128)
 				{
@@ -313,7 +313,7 @@ namespace TelraNix.Bastille.Physics
 				{
 					this.VelocityX = -this.VelocityX;
 				}
-				this.ApplyFriction(MovementAxis.X, 0.95f);
+				this.ApplyFriction(MovementAxis.Horizontal, 0.95f);
 				return;
 			}
 			if (Math.Abs(this.VelocityY) < 128)
@@ -324,7 +324,7 @@ namespace TelraNix.Bastille.Physics
 			{
 				this.VelocityY = -this.VelocityY / 2;
 			}
-			this.ApplyFriction(MovementAxis.Y, 0.95f);
+			this.ApplyFriction(MovementAxis.Vertical, 0.95f);
 		}
 		public void SetMinimumVelocity(Directions direction, int newVelocity)
 		{
@@ -375,7 +375,7 @@ namespace TelraNix.Bastille.Physics
 		}
 		public void Halt(MovementAxis axis)
 		{
-			if (axis == MovementAxis.Y)
+			if (axis == MovementAxis.Vertical)
 			{
 				this._velocityY = 0;
 				return;
@@ -414,7 +414,7 @@ namespace TelraNix.Bastille.Physics
 			{
 				throw new ArgumentException("Friction must be between 0 and 1.");
 			}
-			if (axis == MovementAxis.X)
+			if (axis == MovementAxis.Horizontal)
 			{
 				this.VelocityX = (int)(frc * (float)this.VelocityX);
 				return;
@@ -423,7 +423,7 @@ namespace TelraNix.Bastille.Physics
 		}
 		public void ClipVelocityToMax(MovementAxis axis, int maximum)
 		{
-			if (axis == MovementAxis.X)
+			if (axis == MovementAxis.Horizontal)
 			{
 				if (this._velocityX > maximum)
 				{
@@ -568,7 +568,7 @@ namespace TelraNix.Bastille.Physics
 		public static Directions GetClippingEdgeByRelativeMovement(Body movingBody, Body checkBody, MovementAxis axis)
 		{
 			Vector2 vector = movingBody.MovementSinceLastFrame - checkBody.MovementSinceLastFrame;
-			if (axis == MovementAxis.X)
+			if (axis == MovementAxis.Horizontal)
 			{
 				if (vector.X < 0f)
 				{
@@ -619,7 +619,7 @@ namespace TelraNix.Bastille.Physics
 			Directions directions = Directions.None;
 			RoomBoundsState roomBoundsState = RoomBoundsState.None;
 			Rectangle dynamicObstructionRect = this.DynamicObstructionRect;
-			if (axis == MovementAxis.X)
+			if (axis == MovementAxis.Horizontal)
 			{
 				if (dynamicObstructionRect.Left < 0)
 				{

@@ -207,7 +207,7 @@ namespace TelraNix.Bastille.Physics
                         continue;
 
                     var kinematic = floor as KinematicBody;
-                    if ((kinematic != null) && (creatureBody.GetSupportedStatus(kinematic) != BodySupportStates.NotSupported))
+                    if ((kinematic != null) && (creatureBody.GetSupportedStatus(kinematic) != BodySupportStates.Unsupported))
                     {
                         int floorLeft, floorRight;
                         floorLeft = floor.DynamicObstructionRect.Left;
@@ -232,6 +232,52 @@ namespace TelraNix.Bastille.Physics
                 return FeetSupportedStatuses.RightSupported;
             else
                 return FeetSupportedStatuses.Unsupported;
+        }
+
+        /// <summary>
+        /// Tells whether the straight line between the centres of two bodies is free of
+        /// walls, i.e. of kinematic bodies that clip dynamic bodies.
+        /// </summary>
+        public bool LineOfSightBetweenBodies(Body viewer, Body target)
+        {
+            var from = new Vector2(viewer.XScreenPixels, viewer.YScreenPixels);
+            var to = new Vector2(target.XScreenPixels, target.YScreenPixels);
+
+            foreach (var body in _allBodies)
+            {
+                var wall = body as KinematicBody;
+                if (wall == null || wall == viewer || wall == target || wall.IsExpired || !wall.Clipper.ClipsDynamics)
+                    continue;
+
+                if (SegmentCrossesRect(from, to, wall.DynamicObstructionRect))
+                    return false;
+            }
+            return true;
+        }
+
+        // Clips the segment against the rectangle's four edges; touching an edge does not count.
+        private static bool SegmentCrossesRect(Vector2 from, Vector2 to, Rectangle rect)
+        {
+            var delta = to - from;
+            float[] p = { -delta.X, delta.X, -delta.Y, delta.Y };
+            float[] q = { from.X - rect.Left, rect.Right - from.X, from.Y - rect.Top, rect.Bottom - from.Y };
+            float enter = 0f, leave = 1f;
+
+            for (int i = 0; i < 4; i++)
+            {
+                if (p[i] == 0)
+                {
+                    if (q[i] <= 0) return false;
+                    continue;
+                }
+
+                var t = q[i] / p[i];
+                if (p[i] < 0)
+                    enter = Math.Max(enter, t);
+                else
+                    leave = Math.Min(leave, t);
+            }
+            return enter < leave;
         }
 
         public void AddBody(Body bodyToAdd)
@@ -400,7 +446,7 @@ namespace TelraNix.Bastille.Physics
                     if(floorState == BodySupportStates.SupportedByFallingObject && d == Directions.Down && !otherBody.IsSupported)
                         continue; // falling objects don't support falling objects        
 
-                    if (floorState != BodySupportStates.NotSupported)
+                    if (floorState != BodySupportStates.Unsupported)
                     {
                         var kinematic = otherBody as KinematicBody;
                         if ((kinematic != null) && !kinematic.Stationary)
@@ -435,7 +481,7 @@ namespace TelraNix.Bastille.Physics
         {
             if (body.IsExpired) return; // dead bodies push themselves
 
-            Directions d = Directions.Unknown;
+            Directions d = Directions.None;
 
             var rectSector = _bodyTable[body];
             foreach (var adjacentSector in rectSector.AdjacentSectors)
@@ -454,7 +500,7 @@ namespace TelraNix.Bastille.Physics
                         else continue;
                     }
 
-                    if (otherBody.GetSupportedStatus(body) == BodySupportStates.NotSupported) continue;
+                    if (otherBody.GetSupportedStatus(body) == BodySupportStates.Unsupported) continue;
 
                     var kinematic = otherBody as KinematicBody;
                     if ((kinematic != null) && !kinematic.Stationary)
@@ -626,7 +672,7 @@ namespace TelraNix.Bastille.Physics
                     // Figure out how much the two bodies moved in relation to each other and determine 
                     // which edge we should be using as the clipping edge.
                     var relativeMovement = dynamicBody.MovementSinceLastFrame - wall.MovementSinceLastFrame;
-                    var clippingEdge = Directions.Unknown;
+                    var clippingEdge = Directions.None;
                     var intersects = false;
 
                     if (axis == MovementAxis.Vertical)
@@ -687,12 +733,12 @@ namespace TelraNix.Bastille.Physics
                         {
                             int diff;
                             var orientation = Body.GetOrientationWith(dynamicBody, wall, out diff, axis);
-                            if ((orientation != Directions.Unknown) && (diff < 16))
+                            if ((orientation != Directions.None) && (diff < 16))
                             {
                                 dynamicBody.ClipToEdge(wall, orientation);
                             }
                         }
-                        else if (clippingEdge != Directions.Unknown)
+                        else if (clippingEdge != Directions.None)
                         {
                             dynamicBody.ClipToEdge(wall, clippingEdge);
                         }
@@ -730,13 +776,13 @@ namespace TelraNix.Bastille.Physics
 
             var clippingEdge = Body.GetClippingEdgeByRelativeMovement(dynamicBody, kinematicBody, axis);
 
-            var t = Directions.Unknown; // target edge
+            var t = Directions.None; // target edge
 
             if (clippingEdge == orientation)
             {
                 t = clippingEdge;
             }
-            else if (orientation != Directions.Unknown)
+            else if (orientation != Directions.None)
             {
                 t = orientation;
             }
@@ -745,7 +791,7 @@ namespace TelraNix.Bastille.Physics
                 t = clippingEdge;
             }
 
-            if (t != Directions.Unknown)
+            if (t != Directions.None)
             {
                 dynamicBody.ClipToEdge(kinematicBody, t);
                 return true;

@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework;
 
 namespace TelraNix.Bastille.Physics
 {
-    public delegate void ClipEventHandler(Body body, KinematicBody wall, Directions bumpDirection);
-
     public class DynamicBody : Body
     {
         public bool HatesIce;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using TelraNix.Bastille.Main;
 using Microsoft.Xna.Framework;
 
 namespace TelraNix.Bastille.Physics

@@ -437,7 +437,7 @@ namespace TelraNix.Bastille.Action
 
         void _player_LeavingRoom(Body leavingBody, RoomBoundsState myState, Directions leaveDirection)
         {
-            if (myState == RoomBoundsState.ExceededRoomBounds)
+            if (myState == RoomBoundsState.EnteredFully)
             {
                 _player.Destroy();
             }

@@ -223,7 +223,7 @@ namespace TelraNix.Bastille.Input
 			Cursor.Update ();
 			AltCursor.Update ();
 
-			if (WalkPad.InputHeldY == Directions.Negative)
+			if (WalkPad.InputHeldY == Directions.Up)
 			{
 				_actionsHash.Add (PlayerActions.EnterDoor);
 			}

@@ -183,7 +183,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
                         spawnType = ScarabSpawnTypes.RocketUpward;
                     }
 
-                    ScarabLink.TrySummonMouse(this, 1, ZoomerTypes.Blue, spawnType);
+                    ScarabLink.TrySummonMouse(this, 1, ZoomerTypes.Left, spawnType);
                 }
             }
 
@@ -342,8 +342,8 @@ namespace TelraNix.Bastille.Actors.Dynamics
         {
             var feetSupportedStatus = DynamicBody.CollisionProvider.GetFeetSupportedStatus(DynamicBody);
 
-            if (feetSupportedStatus == FeetSupportedStatuses.EdgeOnLeft || 
-                feetSupportedStatus == FeetSupportedStatuses.EdgeOnRight)
+            if (feetSupportedStatus == FeetSupportedStatuses.RightSupported || 
+                feetSupportedStatus == FeetSupportedStatuses.LeftSupported)
             {
                 _idleEdgeSpriteTimer = IdleEdgeSpriteTime;
             }

@@ -85,12 +85,12 @@ namespace TelraNix.Bastille.Actors.Dynamics
         private void EnsureFooting()
         {
             FeetSupportedStatuses status =  DynamicBody.CollisionProvider.GetFeetSupportedStatus(DynamicBody);
-            if (status == FeetSupportedStatuses.EdgeOnLeft || status == FeetSupportedStatuses.EdgeOnRight)
+            if (status == FeetSupportedStatuses.RightSupported || status == FeetSupportedStatuses.LeftSupported)
             {
                 Body.ApplyFriction(MovementAxis.Horizontal, 0.98f);
 
 
-                Facing = (status == FeetSupportedStatuses.EdgeOnLeft? Directions.Right : Directions.Left);
+                Facing = (status == FeetSupportedStatuses.RightSupported? Directions.Right : Directions.Left);
             }
         }
 

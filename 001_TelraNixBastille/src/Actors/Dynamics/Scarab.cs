@@ -18,7 +18,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 		{
 			SquishTolerancePixels = 8;
 
-			DynamicBody.ZoomerType = ZoomerTypes.Deep;
+			DynamicBody.ZoomerType = ZoomerTypes.Left;
 
 			Facing = Directions.Right;
 

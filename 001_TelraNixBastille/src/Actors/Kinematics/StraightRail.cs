@@ -6,7 +6,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 
 		public override void AddAvailableDirections(RailSystem railSystem)
 		{
-			if (Orientation == MovementAxis.Y)
+			if (Orientation == MovementAxis.Vertical)
 			{
 				railSystem.AddDirection(GridPosition.X, GridPosition.Y - 1, CardinalDirections.South);
 				railSystem.AddDirection(GridPosition.X, GridPosition.Y, CardinalDirections.South);
