@@ -11,7 +11,19 @@ namespace TelraNix.Bastille
         Up,
         Down,
         Left,
-        Right
+        Right,
+
+        // Compass names, as the editor's palette gives a thing's direction.
+        North = Up,
+        South = Down,
+        West = Left,
+        East = Right,
+        NorthSouth,
+        EastWest,
+        NorthEast,
+        EastSouth,
+        SouthWest,
+        WestNorth
     }
 
     public enum MovementAxis
