@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Security;
 using TelraNix.Bastille.Actors;
-using TelraNix.Bastille.Actors.Creatures;
 using TelraNix.Bastille.Audio;
 using TelraNix.Bastille.Controls;
 using TelraNix.Bastille.Input;

@@ -1,5 +1,4 @@
 using System;
-using Physics;
 using Microsoft.Xna.Framework;
 
 namespace TelraNix.Bastille

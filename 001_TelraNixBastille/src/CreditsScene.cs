@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TelraNix.Engine;
+using TelraNix.Bastille.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -58,7 +58,7 @@ namespace TelraNix.Bastille
 
         public override void HandleInput()
         {
-            if (InputProvider.IsButtonDown(Buttons.B) || _scroll < MinimumScroll)
+            if (MyController.IsActionSet(PlayerActions.Back) || _scroll < MinimumScroll)
             {
                 Close();
             }
@@ -104,13 +104,13 @@ namespace TelraNix.Bastille
             {
                 for (int a = 0; a < Titles.Length; a++)
                 {
-                    graphicsProvider.DrawString(Titles[a], new Point(indent, yOffset + (a * 16)),
+                    graphicsProvider.DrawString(Titles[a], Fonts.Vinque, indent, yOffset + (a * 16),
                         true, Color.Gold, true);
                 }
                 for (int a = 0; a < Names.Length; a++)
                 {
-                    graphicsProvider.DrawString(Names[a], new Point(indent, yOffset + (a * 16) + 
-                        8 + (Titles.Length * 16)),
+                    graphicsProvider.DrawString(Names[a], Fonts.Vinque, indent, yOffset + (a * 16) + 
+                        8 + (Titles.Length * 16),
                         true, Color.LightBlue, true);
                 }
             }

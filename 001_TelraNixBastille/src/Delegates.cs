@@ -1,9 +1,7 @@
 using System;
-using TelraNix.Engine;
-using TelraNix.Engine.Core;
-using TelraNix.Engine.Core.Files;
-using TelraNix.Engine.Core.Rendering;
 using TelraNix.Bastille;
+using TelraNix.Bastille.Actors;
+using TelraNix.Bastille.Actors.Dynamics;
 
 namespace TelraNix.Bastille
 {
@@ -14,9 +12,9 @@ namespace TelraNix.Bastille
 	/// <param name="creature">The creature involved.</param>
 	internal delegate void CreatureEventHandler(Creature creature);
 
-	/// <summary> Any game event that involves obtaining a <see cref="PickupItem"/>. </summary>
+	/// <summary> Any game event that involves obtaining a <see cref="PickupKey"/>. </summary>
 	/// <param name="item">The item obtained.</param>
-	internal delegate void ObtainItemEventHandler(PickupItem item);
+	internal delegate void ObtainItemEventHandler(PickupKey item);
 
 	/// <summary> Something has happened to a <see cref="RoomLayer"/>. </summary>
 	/// <param name="sender">The source of the event.</param>

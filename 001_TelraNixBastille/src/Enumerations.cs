@@ -48,7 +48,7 @@ namespace TelraNix.Bastille
 	/// </summary>
 	public enum CreaturePoses
 	{
-		Idle, Walking, Jumping, Falling, Dashing, Teleporting, DroppingDown, Attacking, TakingDamage, Dying, Sleeping
+		Idle, Walking, Jumping, Falling, Dashing, Teleporting, DroppingDown, Attacking, TakingDamage, Dying, Sleeping, Unset
 	}
 
 	public enum CursorStyles

@@ -225,7 +225,7 @@ namespace TelraNix.Bastille
         public DoorStates GetDoorState(RegionTypes regionType)
         {
             //A closed first door counts as open.
-            if (regionType == RegionTypes.First && DoorsSealed[0] == DoorStates.Closed)
+            if (regionType == RegionTypes.Intro && DoorsSealed[0] == DoorStates.Closed)
             {
                 return DoorStates.Open;
             }
@@ -275,7 +275,7 @@ namespace TelraNix.Bastille
 				for (int i = 0; i < RegionProgress.Length; i++)
 				{
                     //First and Final regions don't count for progress
-                    if (i == (int)RegionTypes.First || i == (int)RegionTypes.FinalStage) { continue; }
+                    if (i == (int)RegionTypes.Intro || i == (int)RegionTypes.FinalStage) { continue; }
 
                     if (_myWorld.GetRegion((RegionTypes)i).Length > 0 &&
                         IsRegionComplete((RegionTypes)i))
@@ -320,7 +320,7 @@ namespace TelraNix.Bastille
 				//Check the world names are equal
 				if (trimmedName != worldName)				{ return false; }
 				//Check for story / custom.
-				if ((suffixParts[1] == "s" && worldType != WorldTypes.Story) ||
+				if ((suffixParts[1] == "s" && worldType != WorldTypes.System) ||
 					(suffixParts[1] == "c" && worldType != WorldTypes.Custom))
 				{
 					return false;
@@ -346,7 +346,7 @@ namespace TelraNix.Bastille
 			FileInfo fi = new FileInfo(worldFilename);
 			string fileNameWithoutPathOrExtension = Path.GetFileNameWithoutExtension(fi.Name);
 
-			return SaveFilePath + fileNameWithoutPathOrExtension + (worldType == WorldTypes.Story ? ".s." : ".c.") + saveID + "." + Constants.SaveFileSuffix;
+			return SaveFilePath + fileNameWithoutPathOrExtension + (worldType == WorldTypes.System ? ".s." : ".c.") + saveID + "." + Constants.SaveFileSuffix;
 		}
 
 		public static int GetSaveFileID(string filename)

@@ -1,8 +1,6 @@
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using Physics;
-
 namespace TelraNix.Bastille
 {
 	internal enum RoomViewSizes

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using TelraNix.Engine;
-using TelraNix.Engine.Audio;
+using TelraNix.Bastille.Controls;
+using TelraNix.Bastille.Audio;
 using Microsoft.Xna.Framework.Media;
 
 namespace TelraNix.Bastille {
@@ -63,7 +63,7 @@ namespace TelraNix.Bastille {
             get { return _instance ?? (_instance = new Music()); }
         }
         private static Music _instance;
-        public static MusicPlayer MusicPlayer;
+        public static CustomSongPlayer MusicPlayer;
         private Dictionary<Songs, Song> _musicCollection;
     }
 }

@@ -3,9 +3,8 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using TelraNix.Engine;
+using TelraNix.Bastille.Controls;
 using TelraNix.Bastille.LevelData;
 
 namespace TelraNix.Bastille
@@ -35,43 +34,43 @@ namespace TelraNix.Bastille
 
         public override void Initialize()
         {
-            HeaderSprite = GraphicsProvider.CreateTextSprite(false);
+            HeaderSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             HeaderSprite.Text = "So, You Managed to Escape...";
             HeaderSprite.DrawColor = Color.LightGray;
             HeaderSprite.Center(1);
             _textSprites.Add(HeaderSprite);
 
-            TotalTimeHeaderSprite = GraphicsProvider.CreateTextSprite(false);
+            TotalTimeHeaderSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             TotalTimeHeaderSprite.Text = "Total Time:";
             TotalTimeHeaderSprite.DrawColor = Color.Yellow;
             TotalTimeHeaderSprite.Center(5);
             _textSprites.Add(TotalTimeHeaderSprite);
 
-            TotalTimeSprite = GraphicsProvider.CreateTextSprite(false);
+            TotalTimeSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             TotalTimeSprite.DrawColor = Color.White;
             _textSprites.Add(TotalTimeSprite);
 
-            CompletionLevelHeaderSprite = GraphicsProvider.CreateTextSprite(false);
+            CompletionLevelHeaderSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             CompletionLevelHeaderSprite.Text = "Rooms Completed:";
             CompletionLevelHeaderSprite.DrawColor = Color.Yellow;
             CompletionLevelHeaderSprite.Center(10);
             _textSprites.Add(CompletionLevelHeaderSprite);
 
-            CompletionLevelSprite = GraphicsProvider.CreateTextSprite(false);
+            CompletionLevelSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             CompletionLevelSprite.DrawColor = Color.White;
             _textSprites.Add(CompletionLevelSprite);
 
-            DiedHeaderSprite = GraphicsProvider.CreateTextSprite(false);
+            DiedHeaderSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             DiedHeaderSprite.Text = "Died:";
             DiedHeaderSprite.DrawColor = Color.Yellow;
             DiedHeaderSprite.Center(15);
             _textSprites.Add(DiedHeaderSprite);
 
-            DiedSprite = GraphicsProvider.CreateTextSprite(false);
+            DiedSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             DiedSprite.DrawColor = Color.Red;
             _textSprites.Add(DiedSprite);
 
-            HintSprite = GraphicsProvider.CreateTextSprite(false);
+            HintSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             HintSprite.Text = "Secret Hint: Press ^+_ on New Game";
             HintSprite.Center(21);
             HintSprite.DrawColor = Color.LightGray;
@@ -115,13 +114,13 @@ namespace TelraNix.Bastille
             {
                 GameState = new GameState();
                 GameState.AddPlayerDeath();
-                GameState.WorldDef = WorldDef.CreateNewUserWorld();
+                GameState.MyWorld = WorldDef.CreateNewUserWorld();
             }
 
             TotalTimeSprite.Text = GameState.TotalTimeString;
             TotalTimeSprite.Center(7);
 
-            int totalRoomsInWorld = GameState.WorldDef.TotalRoomsInWorld;
+            int totalRoomsInWorld = GameState.MyWorld.TotalRoomsInWorld;
             int roomsCompleted = GameState.RoomsCompleted;
 
             if (totalRoomsInWorld == roomsCompleted)
@@ -146,7 +145,7 @@ namespace TelraNix.Bastille
 
         public override void HandleInput()
         {
-            if (InputProvider.IsButtonNew(Buttons.B))
+            if (MyController.IsActionSet(PlayerActions.Back) || MyController.IsActionSet(PlayerActions.OK))
             {
                 _fader.FadeOut(240);
                 LocalExtensions.Play(Songs.Silence);
@@ -159,7 +158,7 @@ namespace TelraNix.Bastille
         {
             foreach (TextSprite text in _textSprites)
             {
-                text.Layer = SpriteLayers.PauseOverlay;
+                text.Layer = SpriteLayers.UIText;
                 text.Draw();
             }
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
-using Physics;
 using System.Xml.Serialization;
 using TelraNix.Bastille.Input;
 

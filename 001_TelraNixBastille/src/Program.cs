@@ -1,4 +1,46 @@
+using System;
+using Microsoft.Xna.Framework.GamerServices;
+
 namespace TelraNix.Bastille {
+    /// <summary>
+    /// Starts the game.
+    /// </summary>
+    static class Program {
+        /// <summary>
+        /// Runs the game: "--level CODE" plays the room of a room code alone, "--load WORLD SAVE"
+        /// resumes a saved game (not in the trial). A crash shows the crash screen.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args) {
+            try {
+                using(var game = new BastilleGame()) {
+                    if(args.Length >= 2 && args[0] == "--level") {
+                        try {
+                            game.StartInCustomLevel(args[1]);
+                        }
+                        catch(FormatException e) {
+                            Console.Error.WriteLine("Not a room code: " + e.Message);
+                        }
+                    }
+                    else if(args.Length >= 3 && args[0] == "--load") {
+                        if(Guide.IsTrialMode) {
+                            Console.Error.WriteLine("Loading a saved game needs the full game.");
+                        }
+                        else if(!game.StartFromSavedGame(args[1], args[2])) {
+                            Console.Error.WriteLine("Not a save of that world: " + args[2]);
+                        }
+                    }
+                    game.Run();
+                }
+            }
+            catch(Exception e) {
+                using(var crashGame = new CrashDebugGame(e)) {
+                    crashGame.Run();
+                }
+            }
+        }
+    }
+
     /// <summary>
     /// Manages the game scenes.
     /// </summary>
@@ -6,7 +48,7 @@ namespace TelraNix.Bastille {
         /// <summary>
         /// The Action Scene.
         /// </summary>
-        public static Bastille.Actors.ActionScene ActionSceneInstance { get; private set; }
+        public static Bastille.Action.ActionScene ActionSceneInstance { get; private set; }
 
         /// <summary>
         /// The World Editor.
@@ -21,7 +63,7 @@ namespace TelraNix.Bastille {
         /// <summary>
         /// The Splash Screen.
         /// </summary>
-        public static SplashScreen SplashScreenInstance { get; private set; }
+        public static Scenes.SplashScreen SplashScreenInstance { get; private set; }
 
         /// <summary>
         /// The Credits screen.
@@ -39,7 +81,7 @@ namespace TelraNix.Bastille {
         /// </summary>
         /// <param name="newScene">The new scene.</param>
         public static void EnterScene(GameScenes newScene) {
-            Engine.Control nextScene = null;
+            Controls.Control nextScene = null;
 
             switch(newScene) {
                 case GameScenes.TitleScreen:
@@ -77,13 +119,13 @@ namespace TelraNix.Bastille {
             TitleScreenInstance = new TitleScreen();
             TitleScreenInstance.Initialize();
 
-            ActionSceneInstance = new Bastille.Actors.ActionScene();
+            ActionSceneInstance = new Bastille.Action.ActionScene();
             ActionSceneInstance.Initialize();
 
             WorldEditorInstance = new Bastille.Editor.WorldEditor();
             WorldEditorInstance.Initialize();
 
-            SplashScreenInstance = new SplashScreen();
+            SplashScreenInstance = new Scenes.SplashScreen();
             SplashScreenInstance.Initialize();
 
             CreditsSceneInstance = new CreditsScene();
@@ -96,7 +138,7 @@ namespace TelraNix.Bastille {
         /// <summary>
         /// Instance of the currently-running screen.
         /// </summary>
-        public static Engine.Control CurrentScene {
+        public static Controls.Control CurrentScene {
             get {
                 return _currentScene;
             }
@@ -124,8 +166,8 @@ namespace TelraNix.Bastille {
             }
         }
 
-        private static Engine.Control _currentScene;
-        private static Engine.Control _nextScene;
+        private static Controls.Control _currentScene;
+        private static Controls.Control _nextScene;
         private static readonly int TransitionTime = 5;
         private static int _transitionTimer;
 

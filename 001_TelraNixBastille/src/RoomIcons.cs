@@ -1,4 +1,3 @@
-using TelraNix.Engine.Math;
 using TelraNix.Bastille.Actors;
   
 namespace TelraNix.Bastille

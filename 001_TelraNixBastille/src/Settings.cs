@@ -3,9 +3,6 @@ using System;
 using System.Linq;
 using System.Xml;
 using System.IO;
-
-using SDL2;
-
 using Microsoft.Xna.Framework.Input;
 
 using TelraNix.Bastille.Audio;

@@ -1,11 +1,11 @@
-using TelraNix.Engine;
-using TelraNix.Engine.Audio;
+using TelraNix.Bastille.Controls;
+using TelraNix.Bastille.Audio;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using System;
 using System.Collections.Generic;
 
-namespace TelraNix.Bastille
+namespace TelraNix.Bastille.Audio
 {
     internal class Sounds
     {

@@ -3,12 +3,11 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
-using TelraNix.Engine;
-using TelraNix.Engine.Menus;
-using EasyStorage;
+using TelraNix.Bastille.Controls;
 using System.Xml.Serialization;
 using System.IO;
 using Microsoft.Xna.Framework.GamerServices;
+using TelraNix.Bastille.LevelData;
 
 namespace TelraNix.Bastille
 {
@@ -35,14 +34,19 @@ namespace TelraNix.Bastille
         int _errorMsgSpriteTimer = 0;
 
         bool _searchingForSaveFile = false;
+        bool _startPressed = false;
 
         Fader _fader = null;
 
         Menu _mainMenu;
         Menu _mainMenuTrial;
-        MenuViewer _mainMenuViewer;
+        MenuControl _mainMenuViewer;
 
-        Texture2D _logo;
+        /// <summary>
+        /// The game's logo, shown above the menu.
+        /// </summary>
+        public Texture2D Logo { get; set; }
+
         IContentService _contentService;
 
         TextSprite _pressStartSprite;
@@ -111,31 +115,29 @@ namespace TelraNix.Bastille
         {
             _contentService = Game.Services.GetService(typeof(IContentService)) as IContentService;
 
-            _logo = _contentService.Content.Load<Texture2D>("Graphics\\EscapeGoatLogoNew_Reduced");
-
             _fader = new Fader();
-              _fader.Layer = SpriteLayers.Top;
+              _fader.Layer = SpriteLayers.FaderOverlay;
               _fader.FadeOutComplete += this._fader_FadeOutComplete;
               _fader.FadeInComplete += this._fader_FadeInComplete;
             
-            _mainMenuViewer = new MenuViewer();
+            _mainMenuViewer = new MenuControl();
               base.AddChildControl(_mainMenuViewer);
               _mainMenuViewer.CannotBeClosed = true;
               _mainMenuViewer.Visible = false;
               _mainMenuViewer.SetDimensions(new Rectangle(0, 5, 30, 4));
               _mainMenuViewer.ShowBorder = false;
-              _mainMenuViewer.CursorStyle = CursorStyles.CircleRight;
+              _mainMenuViewer.CursorStyle = CursorStyles.SpinningSoul;
               _mainMenuViewer.CursorMoved += new EventHandler(MenuViewer_CursorMoved);
 
             _fader.SetDimensions(new Rectangle(0, 0, 23, 14));
             base.AddChildControl(_fader);
 
 
-            _pressStartSprite = GraphicsProvider.CreateTextSprite(true);
+            _pressStartSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
               _pressStartSprite.Text = "Press Start";
               _pressStartSprite.Center(22);
 
-            _errorMsgSprite = GraphicsProvider.CreateTextSprite(false);
+            _errorMsgSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
               _errorMsgSprite.SetPosition(22, 24);
               _errorMsgSprite.DrawColor = Color.Red;
 
@@ -182,7 +184,7 @@ namespace TelraNix.Bastille
             }
             else
             {
-                if (!BastilleGame.Instance._sharedSaveDevice.FileExists(Constants.SaveStorageContainerName, Constants.SaveFileName))
+                if (FindLastSave() == null)
                 {
                     NotifyError();
                 }
@@ -203,7 +205,8 @@ namespace TelraNix.Bastille
             switch (_nextCommand)
             {
                 case TitleScreenCommands.NewGame:
-                    SceneManager.ActionSceneInstance.StartNewGame();
+                    SceneManager.ActionSceneInstance.SetWorld(WorldDef.LoadSystemWorld(),
+                        GameState.CreateNew(WorldDef.SystemWorldPath, WorldTypes.System), ActionSceneModes.FullCampaign);
                     SceneManager.EnterScene(GameScenes.Action);
                     break;
                 
@@ -279,7 +282,7 @@ namespace TelraNix.Bastille
 
         private void miNewGame_Selected(object sender, EventArgs e)
         {
-            if (InputProvider.IsButtonDown(Buttons.LeftShoulder) && InputProvider.IsButtonDown(Buttons.RightShoulder))
+            if (MyController.IsButtonDown(Buttons.LeftShoulder) && MyController.IsButtonDown(Buttons.RightShoulder))
             {
                 SceneManager.ActionSceneInstance.InfiniteHatModeOn();
                 SoundEffects.MagicHat.Play();
@@ -300,9 +303,9 @@ namespace TelraNix.Bastille
         #region Standard Methods
         public override void HandleInput()
         {
-            if (!InputProvider.LockedPlayerIndexHasBeenSelected)
+            if (!_startPressed)
             {
-                InputProvider.LockControllerOnNextStartPress();
+                _startPressed = MyController.IsActionSet(PlayerActions.OK) || MyController.IsActionSet(PlayerActions.Pause);
             }
             else if (_fader.IsFading)
             {
@@ -316,7 +319,7 @@ namespace TelraNix.Bastille
 
         public override void Update(GameTime gameTime)
         {
-            if (!InputProvider.LockedPlayerIndexHasBeenSelected)
+            if (!_startPressed)
             {
                 if (_pressStartColorFadingIn)
                 {
@@ -342,34 +345,15 @@ namespace TelraNix.Bastille
                 return;
             }
 
-            InputProvider.LockedPlayerController.ControlledEntity = null;
-
             if (_searchingForSaveFile &&
-                BastilleGame.Instance._sharedSaveDevice.IsReady &&
                 _nextCommand == TitleScreenCommands.ContinueGame)
             {
-                    if (BastilleGame.Instance._sharedSaveDevice.FileExists(Constants.SaveStorageContainerName, Constants.SaveFileName))
+                    string saveFile = FindLastSave();
+                    GameState savedGame = saveFile == null ? null : GameState.Load(saveFile);
+                    if (savedGame != null)
                     {
-                        BastilleGame.Instance._sharedSaveDevice.Load(
-                                Constants.SaveStorageContainerName,
-                                Constants.SaveFileName,
-                                stream =>
-                                {
-                                    using (StreamReader sr = new StreamReader(stream))
-                                    {
-                                        try
-                                        {
-                                            XmlSerializer serializer = new XmlSerializer(typeof(GameState));
-                                            object deserializedObject = serializer.Deserialize(stream);
-                                            SceneManager.ActionSceneInstance.ContinueGame(deserializedObject as GameState);
-                                            SceneManager.EnterScene(GameScenes.Action);
-                                        }
-                                        catch (System.Exception)
-                                        {
-                                            NotifyError();
-                                        }
-                                    }
-                                });
+                        SceneManager.ActionSceneInstance.SetWorld(WorldDef.LoadSystemWorld(), savedGame, ActionSceneModes.FullCampaign);
+                        SceneManager.EnterScene(GameScenes.Action);
 
                         _searchingForSaveFile = false;
                     }
@@ -385,7 +369,7 @@ namespace TelraNix.Bastille
             if (_nextCommand == TitleScreenCommands.TryingToBuyWithoutPriveleges && !Guide.IsVisible)
             {
                 Guide.BeginShowMessageBox(
-                    InputProvider.LockedPlayerIndex,
+                    MyController.GamePadPlayerIndex,
                     "Please sign in",
                     "The current profile does not have privileges to purchase. Please select another profile.",
                     new[] { "OK" },
@@ -419,14 +403,14 @@ namespace TelraNix.Bastille
         {
             Game.GraphicsDevice.Clear(BackgroundColor);
 
-            if (!InputProvider.LockedPlayerIndexHasBeenSelected)
+            if (!_startPressed)
             {
                 _mainMenuViewer.Visible = false;
                 _pressStartSprite.Draw();
             }
             else
             {
-                if (_nextCommand == TitleScreenCommands.None && _fader.Stage == FaderStages.In)
+                if (_nextCommand == TitleScreenCommands.None && _fader.Stage == FaderStages.FullyFadedIn)
                 {
                     _mainMenuViewer.Visible = true;
                 }
@@ -439,15 +423,15 @@ namespace TelraNix.Bastille
             if (Visible)
             {
                 SpriteBatch.Draw(
-                    _logo,
+                    Logo,
                     new Vector2(192, 80),
-                    _logo.Bounds,
+                    Logo.Bounds,
                     Color.White,
                     0f,
                     new Vector2(150, 71),
                     1f + (1f - _fader.FadeLevel),
                     SpriteEffects.None,
-                    SpriteLayers.FadingCurtain.ToFloat());
+                    SpriteLayers.Background.ToFloat());
             }
 
             _errorMsgSprite.Draw();
@@ -465,14 +449,29 @@ namespace TelraNix.Bastille
         #endregion
 
 
+        /// <summary>
+        /// The most recently written save of the game's own world, or null.
+        /// </summary>
+        static string FindLastSave()
+        {
+            string lastSave = null;
+            for (int slot = 1; slot <= Constants.MaxSaveFileID; slot++)
+            {
+                string filename = GameState.CreateSaveFileNameForWorld(WorldDef.SystemWorldPath, WorldTypes.System, slot);
+                if (File.Exists(filename) && (lastSave == null || File.GetLastWriteTime(filename) > File.GetLastWriteTime(lastSave)))
+                    lastSave = filename;
+            }
+            return lastSave;
+        }
+
         #region Purchasing
         public static bool TryPurchaseGame()
         {
-            SignedInGamer gamer = Gamer.SignedInGamers[TelraNix.Engine.Input.InputProvider.Instance.LockedPlayerIndex];
+            SignedInGamer gamer = Gamer.SignedInGamers[BastilleGame.PlayerOneController.GamePadPlayerIndex];
 
             if (gamer != null && gamer.Privileges.AllowPurchaseContent)
             {
-                Guide.ShowMarketplace(TelraNix.Engine.Input.InputProvider.Instance.LockedPlayerIndex);
+                Guide.ShowMarketplace(BastilleGame.PlayerOneController.GamePadPlayerIndex);
                 return true;
             }
             else

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TelraNix.Engine;
+using TelraNix.Bastille.Controls;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -46,7 +46,7 @@ namespace TelraNix.Bastille
                     _currentMessage.Activate(GraphicsProvider);
                 }
 
-                if (InputProvider.IsButtonNew(_currentMessage.ActionButton))
+                if (MyController.IsButtonNew(_currentMessage.ActionButton))
                 {
                     _currentMessage.MarkComplete();
                 }
@@ -84,13 +84,13 @@ namespace TelraNix.Bastille
         {
             Active = true;
             _fadeInTimer = FadeInTime;
-            _messageTextSprite = gfx.CreateTextSprite( false );
+            _messageTextSprite = gfx.CreateTextSprite( Fonts.Vinque );
             _messageTextSprite.Text = "Press { to Jump.";
             _messageTextSprite.Shadowed = true;
             _messageTextSprite.SetPosition( 3, 22 );
             _buttonIconSprite = gfx.CreateButtonIcon( ActionButton );
             _buttonIconSprite.DrawPosition = new Point(80, 176);
-            _buttonIconSprite.Layer = SpriteLayers.DebugGraphics2;
+            _buttonIconSprite.Layer = SpriteLayers.UIGraphics;
         }
 
         public bool Complete { get; private set; }

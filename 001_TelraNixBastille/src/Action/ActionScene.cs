@@ -6,13 +6,10 @@ using Microsoft.Xna.Framework.Input;
 using TelraNix.Bastille.Physics;
 using TelraNix.Bastille.Scenes;
 using TelraNix.Bastille.Controls;
-using TelraNix.Bastille.SaveData;
 using TelraNix.Bastille.Actors;
-using Common.Xml;
 using TelraNix.Bastille.LevelData;
 using TelraNix.Bastille.Actors.Dynamics;
 using TelraNix.Bastille.Audio;
-using TelraNix.Bastille.Audio.Sfx;
 #endregion
 
 namespace TelraNix.Bastille.Action
@@ -849,7 +846,7 @@ namespace TelraNix.Bastille.Action
             {
                 return tryingRegion;
             }
-            for (RegionTypes i = result; i < RegionTypes.Count; i++)
+            for (RegionTypes i = result; i < RegionTypes.TOTAL_COUNT; i++)
             {
                 def = _currentWorldDef.GetRegion(i);
                 if (def.Length != 0)

@@ -1,4 +1,4 @@
-using TelraNix.Engine;
+using TelraNix.Bastille.Controls;
 
 namespace TelraNix.Bastille.Actors {
     /// <summary>
@@ -11,11 +11,14 @@ namespace TelraNix.Bastille.Actors {
         /// Initialize graphics provider.
         /// </summary>
         public override void Initialize() {
-            _textSprite = GraphicsProvider.CreateTextSprite(false);
+            _textSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             _textSprite.Shadowed = true;
-            _textSprite.Layer = SpriteLayers.OverlayText;
-            _roomNumberSprite = GraphicsProvider.CreateTextSprite(false);
+            _textSprite.Layer = SpriteLayers.ActionOverlay;
+            _roomNumberSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
             _roomNumberSprite.Shadowed = true;
+            _saveSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
+            _saveSprite.Shadowed = true;
+            _saveSprite.Layer = SpriteLayers.ActionOverlay;
             base.Initialize();
         }
 
@@ -25,6 +28,7 @@ namespace TelraNix.Bastille.Actors {
         public override void Update(Microsoft.Xna.Framework.GameTime gameTime) {
             _roomNumberSprite.Update();
             _textSprite.Update();
+            _saveSprite.Update();
             base.Update(gameTime);
         }
 
@@ -80,6 +84,7 @@ namespace TelraNix.Bastille.Actors {
         public override void Draw(Microsoft.Xna.Framework.GameTime gameTime) {
             _roomNumberSprite.Draw();
             _textSprite.Draw();
+            _saveSprite.Draw();
             base.Draw(gameTime);
         }
 
@@ -94,7 +99,18 @@ namespace TelraNix.Bastille.Actors {
             _textSprite.DrawColor = Microsoft.Xna.Framework.Color.Orange;
         }
 
+        /// <summary>
+        /// The game was just saved.
+        /// </summary>
+        public void SaveNotification() {
+            _saveSprite.Text = "Game saved";
+            _saveSprite.Center(25);
+            _saveSprite.DrawColor = Microsoft.Xna.Framework.Color.Gray;
+            _saveSprite.Fade(10, 60, 30);
+        }
+
         private TextSprite _textSprite;
+        private TextSprite _saveSprite;
         private TextSprite _roomNumberSprite;
     }
 }

@@ -183,7 +183,7 @@ namespace TelraNix.Bastille.Actors
         {
             // Actor doesn't belong in a group, so we can never be a friendly-fire.
             // Otherwise, actors belonging to the same faction do not damage eachother.
-            if (dmg.Attacker.Faction != CreatureFactions.None)
+            if (dmg.Attacker.Faction != CreatureFactions.Neutral)
                 if (dmg.Attacker.Faction == this.Faction) return false;
 
             // Saw blade cannot hurt eachother.

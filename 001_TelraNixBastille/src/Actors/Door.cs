@@ -18,7 +18,7 @@ namespace TelraNix.Bastille.Actors
         #region Constructors
 
         public Door()
-            : base(true, false, ClippingModes.None)
+            : base(true, false, ClippingModes.IntangibleToAll)
         {
             DebrisIndex = new TileIndex(9, 6);
             OpenSprite = GraphicsProvider.CreateSprite(new TileIndex(1, 2));

@@ -20,7 +20,7 @@ namespace TelraNix.Bastille.Actors
             : base(new KinematicBody(stationary, alwaysIgnoreCollisions, clippingMode))
         {
             KinematicBody = Body as KinematicBody;
-            if (!alwaysIgnoreCollisions && clippingMode != ClippingModes.None)
+            if (!alwaysIgnoreCollisions && clippingMode != ClippingModes.IntangibleToAll)
                 KinematicBody.Bumped += KinematicBody_Bumped;
         }
 

@@ -9,7 +9,7 @@ namespace TelraNix.Bastille.Actors
         public readonly int TypeID;
 
         public MagicHat(int typeID)
-            : base(false, false, ClippingModes.AllowStop)
+            : base(false, false, ClippingModes.ClipsKinematicsOnly)
         {
             Material = Material.Plasma;
             Body.Name = "Magic Hat";

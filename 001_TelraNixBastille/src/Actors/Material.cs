@@ -2,14 +2,6 @@ using Microsoft.Xna.Framework;
 
 namespace TelraNix.Bastille.Actors
 {
-    public enum DamageTypes
-    {
-        Blast,
-        Flame,
-        Electricity,
-        Explosion
-    }
-
     /// <summary>
     /// This class defines how objects respond to their environment. Things that are metallic will probably
     /// not catch on fire, but might shock or conduct electricity. Organic materials may catch on fire.

@@ -1,5 +1,5 @@
-using TelraNix.Engine;
-using TelraNix.Engine.Menus;
+using TelraNix.Bastille.Action;
+using TelraNix.Bastille.Controls;
 using Microsoft.Xna.Framework;
 
 namespace TelraNix.Bastille.Actors {
@@ -13,18 +13,23 @@ namespace TelraNix.Bastille.Actors {
             this.MyMenuNoReturnToHubItem = BuildPauseMenu(PauseMenuModes.Hub);
             this.MyMenuForUserEditing = BuildPauseMenu(PauseMenuModes.UserEditing);
 
-            this.MenuViewer = new MenuViewer();
-            this.MenuViewer.Menu = MyMenu;
-            this.MenuViewer.CursorStyle = CursorStyles.ChevronWithBrackets;
-            this.MenuViewer.SetDimensions(new Rectangle(2, 2, 19, 9));
-            this.AddChildControl(this.MenuViewer);
-            this.MenuViewer.Closed += new System.EventHandler(MenuViewer_Closed);
-            this.MenuViewer.CursorMoved += new System.EventHandler(MenuViewer_CursorMoved);
-            this.MenuViewer.ShowBorder = false;
-            _currentRoomTextSprite = GraphicsProvider.CreateTextSprite(false);
+            this.MenuControl = new MenuControl();
+            this.MenuControl.Menu = MyMenu;
+            this.MenuControl.CursorStyle = CursorStyles.Flame;
+            this.MenuControl.SetDimensions(new Rectangle(2, 2, 19, 9));
+            this.AddChildControl(this.MenuControl);
+            this.MenuControl.Closed += new System.EventHandler(MenuControl_Closed);
+            this.MenuControl.CursorMoved += new System.EventHandler(MenuControl_CursorMoved);
+            this.MenuControl.ShowBorder = false;
+            _currentRoomTextSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
         }
 
         public PauseMenuModes CurrentMode { get; set; }
+
+        /// <summary>
+        /// The player chose to quit to the title; read once the menu has closed.
+        /// </summary>
+        public bool QuitGameSelected { get { return _quitGameSelected; } }
 
         /// <summary>
         /// Change the subtitle name that appears in the top-right of the pause screen.
@@ -80,40 +85,41 @@ namespace TelraNix.Bastille.Actors {
             _openEditorSelected = true;
         }
 
-        void MenuViewer_CursorMoved(object sender, System.EventArgs e) {
+        void MenuControl_CursorMoved(object sender, System.EventArgs e) {
             SoundEffects.CursorMove.Play();
         }
 
-        void MenuViewer_Closed(object sender, System.EventArgs e) {
+        void MenuControl_Closed(object sender, System.EventArgs e) {
             this.Close();
         }
 
         public override void Focus() {
+            _quitGameSelected = false;
             switch(this.CurrentMode) {
                 case PauseMenuModes.IntroLevel:
-                    MenuViewer.Menu = MyMenuNoReturnToHubItem;
+                    MenuControl.Menu = MyMenuNoReturnToHubItem;
                     break;
                 case PauseMenuModes.Hub:
-                    MenuViewer.Menu = MyMenuNoReturnToHubItem;
+                    MenuControl.Menu = MyMenuNoReturnToHubItem;
                     break;
                 case PauseMenuModes.Subregion:
-                    MenuViewer.Menu = MyMenu;
+                    MenuControl.Menu = MyMenu;
                     break;
                 case PauseMenuModes.UserEditing:
-                    MenuViewer.Menu = MyMenuForUserEditing;
+                    MenuControl.Menu = MyMenuForUserEditing;
                     break;
             }
 
-            MenuViewer.Focus();
+            MenuControl.Focus();
             base.Focus();
         }
 
         void _saveTempItem_Selected(object sender, System.EventArgs e) {
-            HostActionScene.SaveGame();
+            HostActionScene.GameState.SaveGame();
         }
 
         void _returnToHubItem_Selected(object sender, System.EventArgs e) {
-            HostActionScene.SetNextRegion(RegionTypes.MainHub);
+            HostActionScene.ReturnToHub();
         }
 
         void controlsItem_Selected(object sender, System.EventArgs e) {
@@ -121,11 +127,7 @@ namespace TelraNix.Bastille.Actors {
         }
 
         public override void Close() {
-            if(_quitGameSelected) {
-                _quitGameSelected = false;
-                HostActionScene.QuitGame();
-            }
-            else if(_openEditorSelected) {
+            if(_openEditorSelected) {
                 _openEditorSelected = false;
                 HostActionScene.OpenEditor();
             }
@@ -149,7 +151,7 @@ namespace TelraNix.Bastille.Actors {
         private readonly Menu MyMenu;
         private readonly Menu MyMenuNoReturnToHubItem;
         private readonly Menu MyMenuForUserEditing;
-        private readonly MenuViewer MenuViewer;
+        private readonly MenuControl MenuControl;
         private readonly ActionScene HostActionScene;
 
         private bool _quitGameSelected, _openEditorSelected, _skipToNextRoomSelected;

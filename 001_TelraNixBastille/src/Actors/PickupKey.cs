@@ -9,7 +9,7 @@ namespace TelraNix.Bastille.Actors
 		Sprite _bubble;
 	
 		public PickupKey()
-            : base(false, false, ClippingModes.VertexSensitive)
+            : base(false, false, ClippingModes.ClipsKinematicsOnly)
 		{
 			Material = Material.Plasma;
 			KinematicBody.Name = "Key";
@@ -24,7 +24,7 @@ namespace TelraNix.Bastille.Actors
 			if(collidedActor is Goat)
 			{
 				(collidedActor as Goat).ObtainItem(112);
-				Extensions.Play(SoundEffects.KeyPickup);
+				SoundEffects.KeyPickup.Play();
 				Destroy();
 			}
 		}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TelraNix.Bastille.Entities;
 using TelraNix.Bastille.Actors;
 using Microsoft.Xna.Framework;
 
@@ -63,6 +62,21 @@ namespace TelraNix.Bastille.Actors
         public override string ToString()
         {
             return "Rails: " + _rails.Count;
+        }
+
+        /// <summary>
+        /// Keeps going the current way if the rail allows it, else turns along the rail, else
+        /// (a dead end) gives the way back.
+        /// </summary>
+        public Directions GetNextDirection(IRailConsumer car, Directions currentDirection)
+        {
+            if (CanMove(car, currentDirection))
+                return currentDirection;
+            if (CanMove(car, currentDirection.Rotate90Clockwise()))
+                return currentDirection.Rotate90Clockwise();
+            if (CanMove(car, currentDirection.Rotate90Counterclockwise()))
+                return currentDirection.Rotate90Counterclockwise();
+            return currentDirection.Opposite();
         }
     }
 }

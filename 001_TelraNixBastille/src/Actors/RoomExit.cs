@@ -20,8 +20,8 @@ namespace TelraNix.Bastille.Actors
 					{
 						if (_wasLocked)
 						{
-							Extensions.Play(SoundEffects.DoorOpen);
-							Extensions.Play(SoundEffects.Explosion);
+							SoundEffects.DoorOpen.Play();
+							SoundEffects.Explosion.Play();
 							UnlockBurstOpen();
 						}
 						CurrentState = DoorStates.Open;

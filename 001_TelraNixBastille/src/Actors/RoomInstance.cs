@@ -1,21 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
-using TelraNix.Engine;
-using TelraNix.Engine.Audio;
+using TelraNix.Bastille.Controls;
+using TelraNix.Bastille.Audio;
 using TelraNix.Bastille;
 using TelraNix.Bastille.Actors;
 using TelraNix.Bastille.Actors.Kinematics;
 using TelraNix.Bastille.Actors.Dynamics;
+using TelraNix.Bastille.Actors.Gadgets;
+using TelraNix.Bastille.Action;
 using TelraNix.Bastille.LevelData;
+using TelraNix.Bastille.Physics;
 
 namespace TelraNix.Bastille.Actors
 {
-    public class RoomInstance : Control, TelraNix.Engine.IWorldService
+    public class RoomInstance : Control, IGameWorld
     {
         #region Private Fields
         
@@ -27,7 +29,10 @@ namespace TelraNix.Bastille.Actors
 
         private readonly RailSystem RailSystem;
 
-        private readonly IStoryTextService StoryTextService;
+        /// <summary>
+        /// The viewer the room's story tablets show their text in; set by the action scene.
+        /// </summary>
+        public StoryTextViewer CurrentStoryTextViewer { get; set; }
 
         private readonly List<Actor> Actors = new List<Actor>();
         private readonly List<Actor> NextActors = new List<Actor>();
@@ -48,12 +53,10 @@ namespace TelraNix.Bastille.Actors
             int screenWidthInTiles, 
             int screenHeightInTiles)
         {
-            StoryTextService = this.Game.Services.GetService(typeof(IStoryTextService))
-                as IStoryTextService;
             AudioService = this.Game.Services.GetService(typeof(ISoundEffectsService))
                 as ISoundEffectsService;
 
-            CollisionProvider = new CollisionService(screenWidthInTiles, screenHeightInTiles);
+            CollisionProvider = new CollisionService(screenWidthInTiles * 16, screenHeightInTiles * 16);
             PowerPlant = new PowerPlant(7);
             RailSystem = new RailSystem();
 
@@ -68,7 +71,7 @@ namespace TelraNix.Bastille.Actors
         {
             if (!Enabled)
             {
-                InputProvider.LockedPlayerController.SuspendEntityInput = true;
+                BastilleGame.PlayerOneController.SuspendEntityInput = true;
                 foreach (var instance in _soundInstanceTable.Values)
                 {
                     instance.Pause();
@@ -76,7 +79,7 @@ namespace TelraNix.Bastille.Actors
             }
             else
             {
-                InputProvider.LockedPlayerController.SuspendEntityInput = false;
+                BastilleGame.PlayerOneController.SuspendEntityInput = false;
                 foreach (var instance in _soundInstanceTable.Values)
                 {
                     instance.Resume();
@@ -96,7 +99,8 @@ namespace TelraNix.Bastille.Actors
         public void Clear()
         {
             _roomExit = null;
-            StoryTextService.ClearTextProviders();
+            if (CurrentStoryTextViewer != null)
+                CurrentStoryTextViewer.ClearTextProviders();
             CollisionProvider.ClearBodies();
             PowerPlant.DisconnectAll();
             ExpiredActors.Clear();
@@ -123,14 +127,14 @@ namespace TelraNix.Bastille.Actors
             }
         }
 
-        public int GetGemsRemaining()
+        public int GetTotalKeysRemaining()
         {
             int total = 0;
             foreach (var actor in Actors)
             {
                 if (actor is SoulSprite && (actor as SoulSprite).TargetActor is RoomExit)
                     ++total;
-                if (actor is PickupGem)
+                if (actor is PickupKey)
                     ++total;
                 else if (actor is SleepingSheep && !(actor as SleepingSheep).Awake)
                     ++total;
@@ -155,7 +159,7 @@ namespace TelraNix.Bastille.Actors
             foreach (var actor in Actors)
             {
                 var creature = actor as Creature;
-                if (creature == null || creature.Faction != CreatureFactions.Hero)
+                if (creature == null || creature.Faction != CreatureFactions.Heroes)
                     continue;
                 if (lookingCreature.Facing == Directions.Left)
                 {
@@ -236,14 +240,14 @@ namespace TelraNix.Bastille.Actors
                 {
                     actor.WorldService = this;
                     CollisionProvider.AddBody(actor.Body);
-                    if (actor is PoweredActor)
-                        PowerPlant.ConnectRelay((actor as PoweredActor).Relay, (actor as PoweredActor).GroupID);
+                    if (actor is Gadget)
+                        PowerPlant.ConnectRelay((actor as Gadget).Relay, (actor as Gadget).GroupID);
                     if (actor is IRailConsumer)
                         (actor as IRailConsumer).RailProvider = RailSystem;
                     if (actor is IRailProvider)
                         RailSystem.AddRail(actor as IRailProvider);
-                    if (actor is IStoryTextProvider)
-                        StoryTextService.AddStoryProvider(actor as IStoryTextProvider);
+                    if (actor is IStoryTextProvider && CurrentStoryTextViewer != null)
+                        CurrentStoryTextViewer.AddStoryProvider(actor as IStoryTextProvider);
                     if (actor is RoomExit)
                     {
                         (actor as RoomExit).HostRoom = this;
@@ -274,6 +278,24 @@ namespace TelraNix.Bastille.Actors
             return _roomExit;
         }
 
+        public GameState GameState
+        {
+            get { return _gameState; }
+        }
+
+        /// <summary>
+        /// Opens every door of the room, whatever its state.
+        /// </summary>
+        public void UnlockAllDoorsInHub()
+        {
+            foreach (var actor in Actors.Concat(NextActors))
+            {
+                var door = actor as Door;
+                if (door != null)
+                    door.ForceUnlock();
+            }
+        }
+
         public event EventHandler PersistentSwitchActivated;
         private bool _cleared;
         private GameState _gameState;
@@ -294,8 +316,8 @@ namespace TelraNix.Bastille.Actors
             {
                 Actors.Remove(actor);
                 CollisionProvider.RemoveBody(actor.Body);
-                if (actor is PoweredActor)
-                    PowerPlant.DisconnectRelay((actor as PoweredActor).Relay, (actor as PoweredActor).GroupID);
+                if (actor is Gadget)
+                    PowerPlant.DisconnectRelay((actor as Gadget).Relay, (actor as Gadget).GroupID);
             }
             ExpiredActors.Clear();
         }
@@ -307,7 +329,7 @@ namespace TelraNix.Bastille.Actors
         public override void Draw(GameTime gameTime)
         {
             Color c = _cleared ? Color.Black : BackgroundColor;
-            GraphicsProvider.DrawSolidRectangle(MyArea, c, SpriteLayers.RoomBackground);
+            GraphicsProvider.DrawSolidRectangle(MyArea, c, SpriteLayers.DistantBackground);
             foreach (var actor in Actors)
                 actor.Draw();
             base.Draw(gameTime);

@@ -154,7 +154,7 @@ namespace TelraNix.Bastille.Editor
                 {
                     return new TileIndex(8, 1);
                 }
-                else if (rotatingThing.InactiveRotation == RotationDirections.CounterClockwise)
+                else if (rotatingThing.InactiveRotation == RotationDirections.Counterclockwise)
                 {
                     return new TileIndex(11, 1);
                 }
@@ -163,13 +163,13 @@ namespace TelraNix.Bastille.Editor
                     return new TileIndex(14, 1);
                 }
             }
-            else if (rotatingThing.ActiveRotation == RotationDirections.CounterClockwise)
+            else if (rotatingThing.ActiveRotation == RotationDirections.Counterclockwise)
             {
                 if (rotatingThing.InactiveRotation == RotationDirections.Clockwise)
                 {
                     return new TileIndex(9, 1);
                 }
-                else if (rotatingThing.InactiveRotation == RotationDirections.CounterClockwise)
+                else if (rotatingThing.InactiveRotation == RotationDirections.Counterclockwise)
                 {
                     return new TileIndex(12, 1);
                 }
@@ -184,7 +184,7 @@ namespace TelraNix.Bastille.Editor
                 {
                     return new TileIndex(10, 1);
                 }
-                else if (rotatingThing.InactiveRotation == RotationDirections.CounterClockwise)
+                else if (rotatingThing.InactiveRotation == RotationDirections.Counterclockwise)
                 {
                     return new TileIndex(13, 1);
                 }
@@ -428,7 +428,7 @@ namespace TelraNix.Bastille.Editor
 
                 foreach (var actor in _actorsRepresentingRoom)
                 {
-                    if (actor.Sprite.Layer <= SpriteLayers.ForegroundThings)
+                    if (actor.Sprite.Layer <= SpriteLayers.EnvironmentForeground)
                     {
                         actor.Sprite.SetAlpha(backdropAlpha);
                     }

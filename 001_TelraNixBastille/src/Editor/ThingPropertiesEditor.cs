@@ -162,7 +162,7 @@ namespace TelraNix.Bastille.Editor
          {
             RotationDirections rotationChange = RotationDirections.None;
             if (applicableDir == Directions.Left)
-               rotationChange = RotationDirections.AntiClockwise;
+               rotationChange = RotationDirections.Counterclockwise;
             else if (applicableDir == Directions.Right)
                rotationChange = RotationDirections.Clockwise;
 
@@ -214,7 +214,7 @@ namespace TelraNix.Bastille.Editor
             if (_thingTemplate.HasProperty(ThingProperties.MoveSpeed))
             {
                _thingTemplate.MoveSpeed++;
-               if (_thingTemplate.MoveSpeed > MoveSpeeds.Max)
+               if (_thingTemplate.MoveSpeed > MoveSpeeds.VeryFast)
                   _thingTemplate.MoveSpeed = MoveSpeeds.Slow;
 
                inputNeedsRefresh = true;

@@ -70,6 +70,19 @@ namespace TelraNix.Bastille.Input
         public InputMethods InputMethodThisFrame { get; private set; }
 
         /// <summary>
+        /// Forgets the directions held and pressed, as if the pad were let go.
+        /// </summary>
+        public void Clear()
+        {
+            InputHeldX = Directions.None;
+            InputHeldY = Directions.None;
+            InputNewX = Directions.None;
+            InputNewY = Directions.None;
+            IsNeutral = true;
+            _steeredDirection = Directions.None;
+        }
+
+        /// <summary>
         /// Theory - never let more than one directional change per turn happen?
         /// </summary>
         /// <returns></returns>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using TelraNix.Bastille.Actors;
 using System.IO;
 using System.Xml;
 using Microsoft.Xna.Framework;
@@ -86,6 +88,31 @@ namespace TelraNix.Bastille.LevelData
                         if (thing != null)
                             action((RoomLayers)layer, x, y, thing);
                     }
+        }
+
+        /// <summary>
+        /// Makes the actors of the room's things, each at its cell.
+        /// </summary>
+        public void PopulateActorList(List<Actor> actors, bool forEditor)
+        {
+            PopulateActorList(actors, actors, forEditor);
+        }
+
+        /// <summary>
+        /// Makes the actors of the main and backdrop layers' things, each at its cell; for the
+        /// editor each actor carries its thing as its Tag.
+        /// </summary>
+        public void PopulateActorList(List<Actor> mainLayer, List<Actor> backdropLayer, bool forEditor)
+        {
+            ForEachThing((layer, x, y, thing) =>
+            {
+                var actor = thing.CreateActor(x, y);
+                if (actor == null)
+                    return;
+                if (forEditor)
+                    actor.Tag = thing;
+                (layer == RoomLayers.Main ? mainLayer : backdropLayer).Add(actor);
+            });
         }
 
         #region Room codes

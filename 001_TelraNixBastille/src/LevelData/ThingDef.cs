@@ -8,7 +8,7 @@ namespace TelraNix.Bastille.LevelData
     /// <summary>
     /// One thing placed on a cell of a room: its type and the byte-sized properties its type has.
     /// </summary>
-    public class ThingDef
+    public partial class ThingDef
     {
         #region Property table
 
@@ -34,6 +34,7 @@ namespace TelraNix.Bastille.LevelData
                 { ThingTypes.BackgroundDecoration, new[] { ThingProperties.StyleIndex, ThingProperties.IsBackdropThing } },
                 { ThingTypes.ElevatorSpacer, styled },
                 { ThingTypes.Sheep, styled },
+                { ThingTypes.RescuedSheep, styled },
                 { ThingTypes.HalfWall, new[] { ThingProperties.Direction } },
                 { ThingTypes.Guard, new[] { ThingProperties.Direction } },
                 { ThingTypes.StraightRail, rails },

@@ -10,7 +10,7 @@ namespace TelraNix.Bastille.LevelData
     /// A world: all its regions, always present, and its rooms by ID, with the texts of its story
     /// tablets. Saved as a world file (XML, root element WorldDef).
     /// </summary>
-    public class WorldDef
+    public class WorldDef : IStoryTextRepository
     {
         private readonly RegionDef[] _regions = new RegionDef[(int)RegionTypes.TOTAL_COUNT];
         private readonly Dictionary<int, RoomDef> _rooms = new Dictionary<int, RoomDef>();
@@ -21,6 +21,19 @@ namespace TelraNix.Bastille.LevelData
             for (int i = 0; i < _regions.Length; i++)
                 _regions[i] = new RegionDef((RegionTypes)i);
             Title = Constants.DefaultUserWorldTitle;
+        }
+
+        /// <summary>
+        /// The file of the game's own world.
+        /// </summary>
+        public static string SystemWorldPath
+        {
+            get { return Constants.SystemWorldsDataPathReadOnly + Constants.SystemWorldsList[0] + Constants.WorldFilenameSuffix; }
+        }
+
+        public static WorldDef LoadSystemWorld()
+        {
+            return Load(SystemWorldPath);
         }
 
         public static WorldDef CreateNewUserWorld()
@@ -128,6 +141,12 @@ namespace TelraNix.Bastille.LevelData
         {
             string text;
             return _storyTexts.TryGetValue(instanceID, out text) ? text : null;
+        }
+
+
+        public void SetStoryText(int instanceID, string text)
+        {
+            _storyTexts[instanceID] = text;
         }
 
         #endregion

@@ -4,9 +4,6 @@ using Microsoft.Xna.Framework;
 using TelraNix.Bastille.Input;
 using TelraNix.Bastille.Physics;
 using Microsoft.Xna.Framework.Graphics;
-using TelraNix.Bastille.AI;
-using TelraNix.Bastille.Entities;
-
 namespace TelraNix.Bastille.Actors.Dynamics
 {
     public abstract partial class Creature : DynamicActor

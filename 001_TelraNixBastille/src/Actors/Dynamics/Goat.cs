@@ -5,8 +5,6 @@ namespace TelraNix.Bastille.Actors.Dynamics
     using Microsoft.Xna.Framework.Graphics;
     using TelraNix.Bastille.Input;
     using TelraNix.Bastille.Physics;
-    using TelraNix.Bastille.Screens;
-
     public partial class Goat : Creature, IControllable
     {
         private readonly int IdleEdgeSpriteTime = 4;

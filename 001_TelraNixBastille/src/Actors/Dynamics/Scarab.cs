@@ -94,6 +94,18 @@ namespace TelraNix.Bastille.Actors.Dynamics
 		protected virtual void ClipToIce(Directions direction)
 		{
 		}
+
+		/// <summary>
+		/// Makes the wall it was clipped against its floor, if it has a grip to change floors.
+		/// </summary>
+		protected virtual void ClipToFloor(Directions edge)
+		{
+			if (edge == DynamicBody.FeetDirection || !CanClingTo(DynamicBody.SupportingBody, edge))
+				return;
+
+			DynamicBody.FeetDirection = edge;
+			DynamicBody.AffectedByGravity = false;
+		}
 		
 		protected int _crawlAroundEdgesTimer;
 		protected int _lostSupportingFloorTimer;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TelraNix.Bastille.Physics;
+using TelraNix.Bastille.Actors.Dynamics;
 using Microsoft.Xna.Framework;
 
 namespace TelraNix.Bastille.Actors.Gadgets
@@ -19,7 +20,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 		bool _circuitFound = false;
 
 		public Conductor(Directions direction, GadgetStyles style)
-			: base(true, false, ClippingModes.DynamicCollision)
+			: base(true, false, ClippingModes.ClipsAllBodyTypes)
 		{
 			Body.Name = "Conductor";
 			this.Direction = direction;

@@ -22,7 +22,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 
 		public ConveyorBelt(int groupID, RotationDirections activeRotation, RotationDirections inactiveRotation,
 		                    MoveSpeeds moveSpeed, GadgetStyles style)
-			: base(true, false, ClippingModes.DynamicCollision, groupID, style)
+			: base(true, false, ClippingModes.ClipsAllBodyTypes, groupID, style)
 		{
 			Body.Name = "ConveyorBelt";
 
@@ -37,7 +37,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 			
 			if (InactiveRotation == RotationDirections.Clockwise)
 				_wheelVelocity = PushVelocity;
-			else if (InactiveRotation == RotationDirections.CounterClockwise)
+			else if (InactiveRotation == RotationDirections.Counterclockwise)
 				_wheelVelocity = -PushVelocity;
 			else
 				_wheelVelocity = 0;
@@ -58,7 +58,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 		
 		RotationDirections CurrentDirection
 		{
-			get {return _wheelVelocity > 0 ? RotationDirections.Clockwise : RotationDirections.CounterClockwise;}
+			get {return _wheelVelocity > 0 ? RotationDirections.Clockwise : RotationDirections.Counterclockwise;}
 		}
 
 		public override void SetIntention()
@@ -86,7 +86,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 					SoundEffects.PowerOn.Play();
 			}
 			// Shall we be going counterclockwise?
-			else if (IntendedDirection == RotationDirections.CounterClockwise)
+			else if (IntendedDirection == RotationDirections.Counterclockwise)
 			{
 				// Are we going clockwise?
 				bool wasClockwise = _wheelVelocity >= 0;
@@ -96,7 +96,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 				if (wasClockwise && _wheelVelocity < 0)
 					SoundEffects.PowerOn.Play();
 			}
-			else if (IntendedDirection == RotationDirections.CoastForeverAndEver)
+			else if (IntendedDirection == RotationDirections.None)
 			{
 				float x = _wheelVelocity / 256f;
 				x *= 0.90f;

@@ -15,7 +15,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 		{
 			if (this.Style == GadgetStyles.Hidden)
 				this.Sprite = GraphicsProvider.CreateRegionTile(8, 0);
-			else if (this.Style == GadgetStyles.DecalPacked)
+			else if (this.Style == GadgetStyles.NoDecal)
 				this.Sprite = GraphicsProvider.CreateRegionTile(13, 1);
 			else if (this.Style == GadgetStyles.FullDecal)
 				this.Sprite = GraphicsProvider.CreateRegionTile(10, 1);
@@ -52,7 +52,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 		{
 			get
 			{
-				return Sounds.GetSoundEffect(SoundEffects.Machinery_LP);
+				return Sounds.Instance[SoundEffects.Machinery_LP];
 			}
 		}
 

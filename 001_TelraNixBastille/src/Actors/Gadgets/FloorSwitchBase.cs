@@ -19,6 +19,47 @@ namespace TelraNix.Bastille.Actors.Gadgets
 			MoveDirection = moveDirection;
 		}
 
+		/// <summary>
+		/// A thin plate against the wall it is pressed toward, centered on that side of its cell.
+		/// </summary>
+		protected void InitializeCollisionArea()
+		{
+			if (MoveDirection.GetAxis() == MovementAxis.Vertical)
+			{
+				this.Body.HalfHeightSubpixel = 512;
+				this.Body.HalfWidthSubpixel = 1280;
+			}
+			else
+			{
+				this.Body.HalfHeightSubpixel = 1280;
+				this.Body.HalfWidthSubpixel = 512;
+			}
+
+			switch (MoveDirection)
+			{
+				case Directions.Up:
+					this.TileOffset = new Point(8, 2);
+					this.OffsetWithinCellForMapPlacement = new Point(0, -6);
+					this.KinematicBody.ActorOffsetFromKinematicOrigin = new Point(0, 6);
+					break;
+				case Directions.Down:
+					this.TileOffset = new Point(8, 14);
+					this.OffsetWithinCellForMapPlacement = new Point(0, 6);
+					this.KinematicBody.ActorOffsetFromKinematicOrigin = new Point(0, -6);
+					break;
+				case Directions.Left:
+					this.TileOffset = new Point(2, 8);
+					this.OffsetWithinCellForMapPlacement = new Point(-6, 0);
+					this.KinematicBody.ActorOffsetFromKinematicOrigin = new Point(6, 0);
+					break;
+				case Directions.Right:
+					this.TileOffset = new Point(14, 8);
+					this.OffsetWithinCellForMapPlacement = new Point(6, 0);
+					this.KinematicBody.ActorOffsetFromKinematicOrigin = new Point(-6, 0);
+					break;
+			}
+		}
+
 		protected override void OnPressed()
 		{
 			// Normally Open...

@@ -1,15 +1,8 @@
 using Microsoft.Xna.Framework;
 using TelraNix.Bastille;
 using TelraNix.Bastille.Actors.Dynamics;
-using TelraNix.Bastille.DataSnapshotFormats;
-using TelraNix.Bastille.DataSnapshotProcessing;
-using TelraNix.Bastille.Actors.Fx.Scripted;
 using TelraNix.Bastille.Physics;
 using TelraNix.Bastille.Audio;
-using TelraNix.Bastille.Fx;
-using TelraNix.Bastille.Constants;
-using TelraNix.Bastille.Visualization;
-
 namespace TelraNix.Bastille.Actors.Gadgets
 {
     internal class FloorSwitchToggle : FloorSwitchBase

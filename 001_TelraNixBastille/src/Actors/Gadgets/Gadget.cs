@@ -1,8 +1,5 @@
 using Microsoft.Xna.Framework;
-using TelraNix.Bastille.DataSnapshotProcessing;
 using TelraNix.Bastille;
-using TelraNix.Bastille.Visualization;
-using TelraNix.Bastille.DataSnapshotFormats;
 using TelraNix.Bastille.Physics;
 
 namespace TelraNix.Bastille.Actors.Gadgets

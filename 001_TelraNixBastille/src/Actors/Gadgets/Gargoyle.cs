@@ -2,12 +2,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using TelraNix.Bastille;
 using TelraNix.Bastille.Actors.Dynamics;
-using TelraNix.Bastille.DataSnapshotFormats;
-using TelraNix.Bastille.DataSnapshotProcessing;
-using TelraNix.Bastille.Fx;
 using TelraNix.Bastille.Physics;
-using TelraNix.Bastille.Constants;
-
 namespace TelraNix.Bastille.Actors.Gadgets
 {
     internal partial class Gargoyle : Gadget

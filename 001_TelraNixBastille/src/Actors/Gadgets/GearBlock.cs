@@ -1,12 +1,7 @@
 using Microsoft.Xna.Framework;
 using TelraNix.Bastille;
 using TelraNix.Bastille.Actors.Dynamics;
-using TelraNix.Bastille.DataSnapshotFormats;
-using TelraNix.Bastille.DataSnapshotProcessing;
 using TelraNix.Bastille.Audio;
-using TelraNix.Bastille.Constants;
-using TelraNix.Bastille.Fx;
-
 namespace TelraNix.Bastille.Actors.Gadgets
 {
     internal partial class GearBlock : PusherBase

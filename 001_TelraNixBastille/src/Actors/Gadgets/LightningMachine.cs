@@ -4,10 +4,6 @@ using Microsoft.Xna.Framework;
 using TelraNix.Bastille;
 using TelraNix.Bastille.Actors.Dynamics;
 using TelraNix.Bastille.Audio;
-using TelraNix.Bastille.Constants;
-using TelraNix.Bastille.DataSnapshotFormats;
-using TelraNix.Bastille.DataSnapshotProcessing;
-using TelraNix.Bastille.Fx;
 using TelraNix.Bastille.Physics;
 
 namespace TelraNix.Bastille.Actors.Gadgets
@@ -30,7 +26,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
         private bool _circuitFound;
 
         public LightningMachine(int groupID, SwitchModes switchMode, Directions direction, GadgetStyles style)
-            : base(true, false, ClippingModes.Collider | ClippingModes.Remote, groupID, style)
+            : base(true, false, ClippingModes.ClipsAllBodyTypes, groupID, style)
         {
             this.Body.Name = "LightningMachine";
             this.SwitchMode = switchMode;

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TelraNix.Bastille;
 using TelraNix.Bastille.Actors.Dynamics;
-using TelraNix.Bastille.DataSnapshotProcessing;
-using TelraNix.Bastille.Lib.FlatFire.Diagnostics;
-
 namespace TelraNix.Bastille.Actors.Gadgets
 {
     public class PowerPlant

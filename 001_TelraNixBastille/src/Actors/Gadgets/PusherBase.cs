@@ -1,8 +1,6 @@
 using Microsoft.Xna.Framework;
 using TelraNix.Bastille;
-using TelraNix.Bastille.DataSnapshotFormats;
 using TelraNix.Bastille.Audio;
-using TelraNix.Bastille.Constants;
 using TelraNix.Bastille.Physics;
 
 namespace TelraNix.Bastille.Actors.Gadgets
@@ -22,7 +20,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
         private int _blockedRetryTimer;
 
         protected PusherBase(int groupID, Directions moveDirection, MoveSpeeds moveSpeed, GadgetStyles style)
-            : base(false, false, ClippingModes.Collider | ClippingModes.Remote, groupID, style)
+            : base(false, false, ClippingModes.ClipsAllBodyTypes, groupID, style)
         {
             this.Body.SuspendCollisionDetection = false;
             this.DestroyedOnLeavingRoom = false;

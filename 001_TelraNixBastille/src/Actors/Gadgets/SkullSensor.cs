@@ -48,7 +48,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 			if (AlreadyActivated)
 				return;
 
-			Extensions.Play(SoundEffects.Skull);
+			SoundEffects.Skull.Play();
 			_permanentlyPressed = true;
 			if (SwitchMode == SwitchModes.On)
 			{

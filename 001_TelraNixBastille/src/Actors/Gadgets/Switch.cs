@@ -32,7 +32,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
         protected Directions _impulseBumpDirection;
 
 		protected Switch(int groupID, SwitchModes switchMode, GadgetStyles style)
-			: base(true, false, ClippingModes.None, groupID, style)
+			: base(true, false, ClippingModes.IntangibleToAll, groupID, style)
 		{
 			SwitchMode = switchMode;
 			_state = ButtonStates.Releasing;

@@ -50,7 +50,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
         {
             if (_tickerState == TickerStates.Idle)
             {
-                Extensions.Play(SoundEffects.TimerStart);
+                SoundEffects.TimerStart.Play();
                 _tickerState = TickerStates.TickingDown;
                 _tickerTimer = TickerTime;
             }

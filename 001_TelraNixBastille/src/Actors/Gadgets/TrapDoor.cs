@@ -21,6 +21,35 @@ namespace TelraNix.Bastille.Actors.Gadgets
 		int _transitionTimer;
 		readonly int TransitionDelay;
 
+		/// <summary>
+		/// A plank that is lifted or fallen depending on power and switch mode; the direction
+		/// is the axis it turns on.
+		/// </summary>
+		public TrapDoor(int groupID, SwitchModes switchMode, Directions direction, GadgetStyles style)
+			: base(true, false, ClippingModes.ClipsAllBodyTypes, groupID, style)
+		{
+			Body.Name = "TrapDoor";
+			Direction = direction;
+			SwitchMode = switchMode;
+			TransitionDelay = 3;
+			LiftedSprite = CreatePart(new TileIndex(0, 10), SpriteLayers.EnvironmentMovingThings);
+			FallenSprite = CreatePart(new TileIndex(2, 10), SpriteLayers.EnvironmentBackgroundDecals);
+			LiftedDecal = CreatePart(new TileIndex(1, 10), SpriteLayers.EnvironmentBackgroundDecals);
+			FallenDecal = CreatePart(new TileIndex(3, 10), SpriteLayers.EnvironmentBackgroundDecals);
+			MidwaySprite = CreatePart(new TileIndex(2, 11), SpriteLayers.EnvironmentBackgroundDecals);
+			MidwayDecal = CreatePart(new TileIndex(3, 11), SpriteLayers.EnvironmentBackgroundDecals);
+			_stage = SwitchMode == SwitchModes.On ? TrapDoorStages.Lifted : TrapDoorStages.Fallen;
+			Sprite = _stage == TrapDoorStages.Lifted ? LiftedSprite : FallenSprite;
+		}
+
+		Sprite CreatePart(TileIndex tile, SpriteLayers layer)
+		{
+			var sprite = GraphicsProvider.CreateSprite(tile);
+			sprite.Layer = layer;
+			sprite.Rotation = Direction.Opposite();
+			return sprite;
+		}
+
 		enum TrapDoorStages
 		{
 			Lifted,
@@ -88,7 +117,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 						_transitionTimer = TransitionDelay;
 
 						if (WorldService != null)
-							Extensions.Play(SoundEffects.PlankUp);
+							SoundEffects.PlankUp.Play();
 					}
 					break;
 				case TrapDoorStages.Lifting:
@@ -115,7 +144,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 			_stage = TrapDoorStages.Falling;
 			_transitionTimer = TransitionDelay;
 			if (WorldService != null)
-				Extensions.Play(SoundEffects.PlankDown);
+				SoundEffects.PlankDown.Play();
 		}
 
 		public override void UpdateGraphics()

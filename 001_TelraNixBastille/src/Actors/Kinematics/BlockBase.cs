@@ -19,6 +19,15 @@ namespace TelraNix.Bastille.Actors.Kinematics
 			KinematicBody.GridPositionChanged += KinematicBody_GridPositionChanged;
 		}
 
+		/// <summary>
+		/// A block moved sideways keeps that speed, to slide on when it is on ice.
+		/// </summary>
+		void KinematicBody_GridPositionChanged(KinematicBody movedBody, Directions moveDirection, int velocity, int acceleration, bool wasPushed)
+		{
+			if (moveDirection == Directions.Left || moveDirection == Directions.Right)
+				Inertia.Move(moveDirection, velocity);
+		}
+
 		void KinematicBody_Landed(object sender, System.EventArgs e)
 		{
 			OnLand();
@@ -42,7 +51,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 
 		protected virtual void OnLand()
 		{
-			Extensions.Play(SoundEffects.RockThud);
+			SoundEffects.RockThud.Play();
 		}
 
 		public override void SetIntention()

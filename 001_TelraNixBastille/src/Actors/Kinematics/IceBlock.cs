@@ -7,7 +7,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 		static readonly TileIndex IceTile = new TileIndex(1, 7);
 
 		public IceBlock()
-			: base(ClippingModes.TerrainOnly)
+			: base(ClippingModes.ClipsAllBodyTypes)
 		{
 			Material = Material.Ice;
 			Body.Name = "Ice Block";

@@ -71,7 +71,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 					s.WarpToScreenPosition(ScreenPosition);
 					s.BounceAwayFromTarget(3);
 					WorldService.AddActor(s);
-					Extensions.Play(SoundEffects.ItemGet);
+					SoundEffects.ItemGet.Play();
 				}
 			}
 			base.SetIntention();

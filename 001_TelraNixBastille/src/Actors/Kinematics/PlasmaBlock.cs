@@ -5,7 +5,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 	class PlasmaBlock : BlockBase
 	{
 		public PlasmaBlock()
-			: base(ClippingModes.VertexSensitive)
+			: base(ClippingModes.ClipsKinematicsOnly)
 		{
 			Body.Name = "Plasma Block";
 			Body.HasZeroMass = true;

@@ -6,7 +6,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 	abstract class Rail : KinematicActor, IRailProvider
 	{
 		protected Rail()
-			: base(true, true, ClippingModes.None)
+			: base(true, true, ClippingModes.IntangibleToAll)
 		{
 		}
 

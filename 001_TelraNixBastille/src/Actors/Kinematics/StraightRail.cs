@@ -4,6 +4,14 @@ namespace TelraNix.Bastille.Actors.Kinematics
 	{
 		readonly MovementAxis Orientation;
 
+		public StraightRail(MovementAxis orientation)
+		{
+			Orientation = orientation;
+			Sprite = GraphicsProvider.CreateRegionTile(0, 1);
+			Sprite.Rotation = orientation == MovementAxis.Vertical ? Directions.Down : Directions.Left;
+			Sprite.Layer = SpriteLayers.EnvironmentBackgroundRails;
+		}
+
 		public override void AddAvailableDirections(RailSystem railSystem)
 		{
 			if (Orientation == MovementAxis.Vertical)

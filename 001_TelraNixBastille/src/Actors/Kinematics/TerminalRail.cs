@@ -8,6 +8,14 @@ namespace TelraNix.Bastille.Actors.Kinematics
 	{
 		readonly Directions Orientation;
 
+		public TerminalRail(Directions orientation)
+		{
+			Orientation = orientation;
+			Sprite = GraphicsProvider.CreateRegionTile(3, 1);
+			Sprite.Rotation = orientation;
+			Sprite.Layer = SpriteLayers.EnvironmentBackgroundRails;
+		}
+
 		public override void AddAvailableDirections(RailSystem railSystem)
 		{
 			switch (Orientation)

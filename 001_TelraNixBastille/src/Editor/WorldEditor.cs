@@ -1,0 +1,221 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using TelraNix.Bastille.Controls;
+using TelraNix.Bastille.LevelData;
+
+namespace TelraNix.Bastille.Editor
+{
+    /// <summary>
+    /// The world editor scene: the stage layout and the room editor of one world side by side
+    /// with the focused panel's cheat sheet, and the editor menu.
+    /// </summary>
+    class WorldEditor : Control
+    {
+        private static readonly Rectangle CheatSheetArea = new Rectangle(Constants.RoomWidthInPixels, 0,
+            Constants.EditorWidthInPixels - Constants.RoomWidthInPixels, Constants.EditorHeightInPixels);
+
+        public static readonly CheatSheetElement _csPlayLevel = new CheatSheetElement("Test room");
+        public static readonly CheatSheetElement _csMainMenu = new CheatSheetElement("Editor menu");
+
+        private StageLayoutControl _stageLayout;
+        private RoomEditor _roomEditor;
+        private MenuControl _mainMenu;
+
+        static WorldEditor()
+        {
+            _csPlayLevel.SetMappedAction(PlayerActions.OpenEditor);
+            _csMainMenu.SetMappedAction(PlayerActions.Back);
+        }
+
+        public WorldDef MyWorld { get; private set; }
+
+        public bool HasWorld
+        {
+            get { return MyWorld != null; }
+        }
+
+        public override void Initialize()
+        {
+            _roomEditor = new RoomEditor();
+            _stageLayout = new StageLayoutControl();
+            _roomEditor.StageLayout = _stageLayout;
+            _stageLayout.RoomEditor = _roomEditor;
+            AddChildControl(_roomEditor);
+            AddChildControl(_stageLayout);
+
+            _mainMenu = new MenuControl();
+            _mainMenu.Menu = BuildMainMenu();
+            _mainMenu.Visible = false;
+            _mainMenu.CursorMoved += (sender, e) => SoundEffects.CursorMove.Play();
+            _mainMenu.Closed += (sender, e) => _mainMenu.Visible = false;
+            AddChildControl(_mainMenu);
+
+            base.Initialize();
+            _mainMenu.AutoSizeAndCenter();
+        }
+
+        private Menu BuildMainMenu()
+        {
+            var menu = new Menu { Header = MenuStrings.WorldEditor };
+            AddCommand(menu, "Save world", EditorMainMenuCommands.SaveWorld);
+            AddCommand(menu, "Test room", EditorMainMenuCommands.TestRoom);
+            AddCommand(menu, "Quit to title", EditorMainMenuCommands.QuitToTitle);
+            return menu;
+        }
+
+        private void AddCommand(Menu menu, string text, EditorMainMenuCommands command)
+        {
+            var item = new MenuItem(text) { Tag = command };
+            item.Selected += (sender, e) => RunCommand((EditorMainMenuCommands)((MenuItem)sender).Tag);
+            menu.Add(item);
+        }
+
+        private void RunCommand(EditorMainMenuCommands command)
+        {
+            SoundEffects.CursorSelect.Play();
+            switch (command)
+            {
+                case EditorMainMenuCommands.SaveWorld:
+                    SaveWorld();
+                    break;
+                case EditorMainMenuCommands.TestRoom:
+                    TestRoom();
+                    break;
+                case EditorMainMenuCommands.QuitToTitle:
+                    SceneManager.EnterScene(GameScenes.TitleScreen);
+                    break;
+            }
+        }
+
+        #region World
+
+        public void SetWorld(WorldDef world)
+        {
+            MyWorld = world;
+            _stageLayout.SetWorld(world);
+        }
+
+        /// <summary>
+        /// Opens the game's own world.
+        /// </summary>
+        public void LoadDefaultWorld()
+        {
+            SetWorld(WorldDef.LoadSystemWorld());
+        }
+
+        /// <summary>
+        /// Opens the world the user last edited, or a new one.
+        /// </summary>
+        public void LoadUserWorld()
+        {
+            string filename = BastilleGame.User.Settings.DefaultEditorFilename;
+            SetWorld(!string.IsNullOrEmpty(filename) && File.Exists(filename)
+                         ? WorldDef.Load(filename)
+                         : WorldDef.CreateNewUserWorld());
+        }
+
+        public static string CustomWorldsFolder
+        {
+            get { return BastilleGame.MyApplicationFolder + Constants.CustomWorldsFolderName.Replace('\\', Path.DirectorySeparatorChar); }
+        }
+
+        /// <summary>
+        /// Saves the world to its file, or to the custom worlds folder under its title; the game's
+        /// own worlds are not overwritten.
+        /// </summary>
+        public void SaveWorld()
+        {
+            if (MyWorld == null || (MyWorld.IsSystemWorld && !Constants.CanModifySystemWorlds))
+            {
+                SoundEffects.Razz.Play();
+                return;
+            }
+
+            string filename = MyWorld.Filename;
+            if (filename == null)
+            {
+                Directory.CreateDirectory(CustomWorldsFolder);
+                string title = string.IsNullOrEmpty(MyWorld.Title) ? "World" : MyWorld.Title;
+                filename = CustomWorldsFolder + title + Constants.WorldFilenameSuffix;
+            }
+            MyWorld.Save(filename);
+            BastilleGame.User.Settings.SaveDefaultEditorFilename(filename);
+        }
+
+        /// <summary>
+        /// Plays the room under edit, coming back here at its exit.
+        /// </summary>
+        public void TestRoom()
+        {
+            var room = _roomEditor.MyRoom;
+            if (room == null)
+            {
+                SoundEffects.Razz.Play();
+                return;
+            }
+
+            var region = _stageLayout.CurrentRegion;
+            SceneManager.ActionSceneInstance.SetWorld(MyWorld, null, ActionSceneModes.HostedByEditor);
+            SceneManager.ActionSceneInstance.SetRegionDirectlyForEditing(region, region.GetRoomPosition(room.ID));
+            SceneManager.EnterScene(GameScenes.Action);
+        }
+
+        #endregion
+
+        #region Scene
+
+        public override void Focus()
+        {
+            BastilleGame.Instance.RoomViewSize = RoomViewSizes.Small;
+            BastilleGame.Screen.SetDimensions(Constants.EditorWidthInTiles, Constants.EditorHeightInTiles, false);
+            HostGame.IsMouseVisible = true;
+            base.Focus();
+            if (!_roomEditor.HasFocus)
+                _stageLayout.Focus();
+        }
+
+        public override void HandleInput()
+        {
+            if (_mainMenu.HasFocus)
+            {
+                base.HandleInput();
+                return;
+            }
+
+            if (_stageLayout.HasExclusiveFocus || _roomEditor.HasExclusiveFocus)
+            {
+                if (MyController.IsActionSet(PlayerActions.Back))
+                {
+                    _mainMenu.Focus();
+                    return;
+                }
+                if (MyController.IsActionSet(PlayerActions.OpenEditor))
+                {
+                    TestRoom();
+                    return;
+                }
+                if (MyController.IsActionSet(PlayerActions.EditorSwitchBetweenPanels))
+                {
+                    if (_roomEditor.HasFocus)
+                        _stageLayout.Focus();
+                    else if (_roomEditor.MyRoom != null)
+                        _roomEditor.Focus();
+                    return;
+                }
+            }
+            base.HandleInput();
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            ICheatSheetProvider provider = _roomEditor.HasFocus ? (ICheatSheetProvider)_roomEditor : _stageLayout;
+            GraphicsProvider.DrawSolidRectangle(CheatSheetArea, Color.Black, SpriteLayers.UIBackdrop);
+            provider.CheatSheet.Draw(GraphicsProvider, MyController, CheatSheetArea);
+            provider.RefreshNeeded = false;
+            base.Draw(gameTime);
+        }
+
+        #endregion
+    }
+}
