@@ -12,26 +12,26 @@ namespace TelraNix.Bastille {
         /// </summary>
         [STAThread]
         static void Main(string[] args) {
+            // The crashed game is not disposed: a second game runs only beside a live first one.
             try {
-                using(var game = new BastilleGame()) {
-                    if(args.Length >= 2 && args[0] == "--level") {
-                        try {
-                            game.StartInCustomLevel(args[1]);
-                        }
-                        catch(FormatException e) {
-                            Console.Error.WriteLine("Not a room code: " + e.Message);
-                        }
+                var game = new BastilleGame();
+                if(args.Length >= 2 && args[0] == "--level") {
+                    try {
+                        game.StartInCustomLevel(args[1]);
                     }
-                    else if(args.Length >= 3 && args[0] == "--load") {
-                        if(Guide.IsTrialMode) {
-                            Console.Error.WriteLine("Loading a saved game needs the full game.");
-                        }
-                        else if(!game.StartFromSavedGame(args[1], args[2])) {
-                            Console.Error.WriteLine("Not a save of that world: " + args[2]);
-                        }
+                    catch(FormatException e) {
+                        Console.Error.WriteLine("Not a room code: " + e.Message);
                     }
-                    game.Run();
                 }
+                else if(args.Length >= 3 && args[0] == "--load") {
+                    if(Guide.IsTrialMode) {
+                        Console.Error.WriteLine("Loading a saved game needs the full game.");
+                    }
+                    else if(!game.StartFromSavedGame(args[1], args[2])) {
+                        Console.Error.WriteLine("Not a save of that world: " + args[2]);
+                    }
+                }
+                game.Run();
             }
             catch(Exception e) {
                 using(var crashGame = new CrashDebugGame(e)) {

@@ -1,0 +1,65 @@
+using System.IO;
+using Microsoft.Xna.Framework.GamerServices;
+using TelraNix.Bastille.Tests.Helpers;
+using Xunit;
+
+namespace TelraNix.Bastille.Tests.Scenes
+{
+    /// <summary>
+    /// The start of the game as a user sees it: splash, title menu, credits, the trial.
+    /// </summary>
+    [Collection("Game")]
+    public class StartTests
+    {
+        private readonly GameSession _game;
+
+        public StartTests(GameSession game)
+        {
+            _game = game;
+        }
+
+        private void OpenTitleMenu()
+        {
+            _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 600, "the title screen");
+            _game.Press("Return");
+            _game.WaitFrames(70);
+        }
+
+        [Fact]
+        public void StartGoesFromTheSplashToTheTitle()
+        {
+            _game.WaitUntil(() => SceneManager.CurrentScene is TelraNix.Bastille.Scenes.SplashScreen
+                                  || SceneManager.CurrentScene is TitleScreen, 300, "the splash screen");
+            _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 600, "the title screen");
+        }
+
+        [Fact]
+        public void CreditsScrollAndBackReturnsToTheTitle()
+        {
+            OpenTitleMenu();
+            _game.Do(() => SceneManager.EnterScene(GameScenes.Credits));
+            _game.WaitUntil(() => SceneManager.CurrentScene is CreditsScene, 60, "the credits");
+            _game.WaitFrames(30);
+            _game.Press("Escape");
+            _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 120, "back to the title");
+        }
+
+        [Fact]
+        public void TrialRefusesContinueWhenASaveExists()
+        {
+            Assert.True(Guide.IsTrialMode);
+            _game.Do(() =>
+            {
+                var save = GameState.CreateNew(LevelData.WorldDef.SystemWorldPath, WorldTypes.System);
+                save.SaveGame();
+            });
+            OpenTitleMenu();
+
+            _game.Press("Down");
+            _game.Press("Return");
+            _game.WaitFrames(120);
+
+            Assert.True(_game.Do(() => SceneManager.CurrentScene is TitleScreen));
+        }
+    }
+}
