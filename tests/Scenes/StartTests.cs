@@ -50,7 +50,7 @@ namespace TelraNix.Bastille.Tests.Scenes
             Assert.True(Guide.IsTrialMode);
             _game.Do(() =>
             {
-                var save = GameState.CreateNew(LevelData.WorldDef.SystemWorldPath, WorldTypes.System);
+                var save = GameState.CreateNew(Bastille.LevelData.WorldDef.SystemWorldPath, WorldTypes.System);
                 save.SaveGame();
             });
             OpenTitleMenu();
