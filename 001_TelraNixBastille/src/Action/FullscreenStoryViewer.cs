@@ -66,6 +66,7 @@ namespace TelraNix.Bastille.Action
                 if (--_timer <= 0)
                 {
                     Visible = false;
+                    Enabled = false;
                     Close();
                 }
             }
