@@ -45,6 +45,11 @@ namespace TelraNix.Bastille.Tests.Helpers
 
         public long Frame { get; private set; }
 
+        /// <summary>
+        /// Run on the game's thread every frame, after the work of the tests (set through Do).
+        /// </summary>
+        public System.Action EveryFrame { get; set; }
+
         private void RunGame()
         {
             try
@@ -73,9 +78,12 @@ namespace TelraNix.Bastille.Tests.Helpers
             {
                 _session.Frame++;
                 _session._started.Set();
+                // Only the work queued before this frame: one step of a test per frame.
                 System.Action work;
-                while (_session._work.TryDequeue(out work))
+                for (int count = _session._work.Count; count > 0 && _session._work.TryDequeue(out work); count--)
                     work();
+                if (_session.EveryFrame != null)
+                    _session.EveryFrame();
             }
         }
 
@@ -131,10 +139,22 @@ namespace TelraNix.Bastille.Tests.Helpers
         /// </summary>
         public void Press(string key)
         {
-            Xdotool("keydown " + key);
+            KeyDown(key);
             WaitFrames(4);
-            Xdotool("keyup " + key);
+            KeyUp(key);
             WaitFrames(3);
+        }
+
+        public void KeyDown(string key)
+        {
+            Xdotool("keydown " + key);
+            WaitFrames(2);
+        }
+
+        public void KeyUp(string key)
+        {
+            Xdotool("keyup " + key);
+            WaitFrames(2);
         }
 
         private static void Xdotool(string arguments)
