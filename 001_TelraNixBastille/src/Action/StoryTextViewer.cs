@@ -137,7 +137,9 @@ namespace TelraNix.Bastille.Action
                         string textString = "";
 
                         // Fetch the text from the provider.
-                        textString = _currentTextProvider.Text;
+                        textString = _currentTextProvider.HasCustomText || _storyTable == null
+                            ? _currentTextProvider.Text
+                            : _storyTable.GetStoryText(_currentTextProvider.InstanceID) ?? string.Empty;
 
                         string finalText;
 

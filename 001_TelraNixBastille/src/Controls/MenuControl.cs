@@ -19,6 +19,7 @@ namespace TelraNix.Bastille.Controls
         private Menu _menu;
         private int _cursor;
         private int _openTimer;
+        private bool _inputReady;
 
         public MenuControl()
         {
@@ -86,16 +87,21 @@ namespace TelraNix.Bastille.Controls
                                         (Constants.RoomHeightInTiles - heightInTiles) / 2, widthInTiles, heightInTiles));
         }
 
+        /// <summary>
+        /// Opens the menu; it takes input from the next frame on, so that the key that opened it
+        /// does not also pick or close it.
+        /// </summary>
         public override void Focus()
         {
             if (!Visible)
                 _openTimer = 0;
+            _inputReady = false;
             base.Focus();
         }
 
         public override void HandleInput()
         {
-            if (_menu == null || _menu.Length == 0)
+            if (_menu == null || _menu.Length == 0 || !_inputReady)
                 return;
 
             var direction = MyController.Cursor.InputNewY;
@@ -120,6 +126,7 @@ namespace TelraNix.Bastille.Controls
 
         public override void Update(GameTime gameTime)
         {
+            _inputReady = true;
             if (_openTimer < OpenTime)
                 _openTimer++;
             base.Update(gameTime);
