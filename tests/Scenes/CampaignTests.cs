@@ -45,6 +45,9 @@ namespace TelraNix.Bastille.Tests.Scenes
                 _game.Press("Return");
                 _game.WaitFrames(10);
             }
+            var menu = _game.Do(() => Field<Controls.MenuControl>(SceneManager.TitleScreenInstance, "_mainMenuViewer"));
+            while (_game.Do(() => menu.CurrentMenuItem.Text) != "New Game")
+                _game.Press("Up");
         }
 
         private void StartNewGame()

@@ -20,7 +20,6 @@ namespace TelraNix.Bastille.Action
             AddOption(menu, "Editor", "Editor");
             AddOption(menu, "Back to title", "Title");
             _menuControl.Menu = menu;
-            _menuControl.CannotBeClosed = true;
             _menuControl.CursorMoved += (sender, e) => SoundEffects.CursorMove.Play();
             _menuControl.Closed += (sender, e) => Close();
             AddChildControl(_menuControl);

@@ -5,7 +5,7 @@ namespace TelraNix.Bastille.Controls
 {
     /// <summary>
     /// Shows a menu with a cursor: up and down move it, OK picks the item (and closes the menu
-    /// unless the item says otherwise), Back closes it unless it cannot be closed.
+    /// unless the item or the menu says otherwise), Back closes it unless it cannot be closed.
     /// </summary>
     public class MenuControl : Control
     {
@@ -44,6 +44,9 @@ namespace TelraNix.Bastille.Controls
             get { return _menu == null || _menu.Length == 0 ? null : _menu[_cursor]; }
         }
 
+        /// <summary>
+        /// The menu stays open whatever is picked, and Back does not close it.
+        /// </summary>
         public bool CannotBeClosed { get; set; }
 
         /// <summary>
@@ -115,7 +118,7 @@ namespace TelraNix.Bastille.Controls
             {
                 var item = CurrentMenuItem;
                 item.Select();
-                if (!item.DoesNotCloseMenu)
+                if (!item.DoesNotCloseMenu && !CannotBeClosed)
                     Close();
             }
             else if (MyController.IsActionSet(PlayerActions.Back) && !CannotBeClosed)
