@@ -1,4 +1,6 @@
 using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using System.IO;
 using System.Reflection;
 using TelraNix.Bastille.Action;
@@ -126,6 +128,94 @@ namespace TelraNix.Bastille.Tests.Scenes
             _game.Press("Up");
             _game.Press("Return");
 
+            _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 300, "back to the title");
+        }
+
+        [Fact]
+        public void BeatingTheFinalStageShowsTheCreditsThenTheStatisticsThenTheStart()
+        {
+            StartNewGame();
+            SkipIntroText();
+            WaitForRoom(RegionTypes.Intro);
+            _game.Do(() =>
+            {
+                var state = Scene.GameState;
+                state.SetRegionComplete(RegionTypes.Intro);
+                state.SetRegionComplete(RegionTypes.Stage1);
+                Scene.SetWorld(state.MyWorld, state, ActionSceneModes.FullCampaign);
+            });
+            WaitForRoom(RegionTypes.MainHub);
+
+            _game.KeyDown("Right");
+            _game.WaitFrames(236);
+            _game.KeyUp("Right");
+            _game.KeyDown("Up");
+            WaitForRoom(RegionTypes.FinalStage);
+            _game.KeyUp("Up");
+
+            _game.Do(() => Scene.GoToNextRoom());
+            _game.WaitUntil(() => SceneManager.CurrentScene is CreditsScene, 600, "the credits");
+            _game.Press("Escape");
+            _game.WaitUntil(() => SceneManager.CurrentScene is PlayStatisticsScene, 120, "the play statistics");
+            _game.WaitFrames(30);
+            _game.Press("Return");
+            _game.WaitUntil(() => SceneManager.CurrentScene is TelraNix.Bastille.Scenes.SplashScreen, 600, "back to the start");
+        }
+
+        [Fact]
+        public void ContinueOfTheFullGameResumesTheLastSave()
+        {
+            StartNewGame();
+            SkipIntroText();
+            WaitForRoom(RegionTypes.Intro);
+            _game.Do(() => Scene.GoToNextRoom());
+            _game.WaitUntil(() => Field<WorldLocation>(Scene, "_currentLocation").RegionPosition == 1, 300, "the second room");
+            string save = _game.Do(() => Scene.GameState.Filename);
+
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                OpenTitleMenu();
+                _game.Press("Down");
+                _game.Press("Return");
+                WaitForRoom(RegionTypes.Intro);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+
+            Assert.Equal(save, _game.Do(() => Scene.GameState.Filename));
+            Assert.Equal(1, _game.Do(() => Field<WorldLocation>(Scene, "_currentLocation").RegionPosition));
+        }
+
+        [Fact]
+        public void RoomCodePlaysTheRoomAloneThenOffersItsStatsMenu()
+        {
+            var room = RoomDef.BuildEnclosedRoom();
+            room.StartPosition = new Point(3, 12);
+            room.SetThing(RoomLayers.Main, new ThingDef(ThingTypes.RoomExit), 5, 12);
+            string code = room.ToBase64();
+
+            OpenTitleMenu();
+            _game.Do(() => BastilleGame.Instance.StartInCustomLevel(code));
+            _game.WaitUntil(() => SceneManager.CurrentScene is ActionScene && Field<object>(Scene, "_state").ToString() == "Action",
+                            600, "playing the room");
+            Assert.Equal(ActionSceneModes.SingleRoomWithEditor, _game.Do(() => Scene._currentMode));
+
+            _game.KeyDown("Right");
+            _game.WaitFrames(30);
+            _game.KeyDown("Up");
+            _game.WaitFrames(10);
+            _game.KeyUp("Up");
+            _game.KeyUp("Right");
+            var stats = _game.Do(() => Field<SingleRoomStatsMenu>(Scene, "_singleRoomStats"));
+            _game.WaitUntil(() => stats.HasFocus, 120, "the stats menu");
+
+            var menu = _game.Do(() => Field<Controls.MenuControl>(stats, "_menuControl"));
+            while (_game.Do(() => menu.CurrentMenuItem.Text) != "Back to title")
+                _game.Press("Down");
+            _game.Press("Return");
             _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 300, "back to the title");
         }
     }
