@@ -65,6 +65,7 @@ namespace TelraNix.Bastille.Tests.Scenes
         {
             _game.WaitUntil(() => Scene.CurrentRegionType == region && Field<object>(Scene, "_state").ToString() == "Action",
                             900, "playing in " + region);
+            _game.WaitFrames(10);
         }
 
         private void SkipIntroText()
