@@ -41,6 +41,7 @@ namespace TelraNix.Bastille
         Menu _mainMenu;
         Menu _mainMenuTrial;
         MenuControl _mainMenuViewer;
+        SettingsMenu.SettingsMenuControl _settingsMenu;
 
         /// <summary>
         /// The game's logo, shown above the menu.
@@ -86,6 +87,11 @@ namespace TelraNix.Bastille
             miScreenSize.Selected += new EventHandler(miScreenSize_Selected);
             _mainMenu.Add(miScreenSize);
 
+            MenuItem miSettings = new MenuItem(MenuStrings.Settings);
+              miSettings.Selected += new EventHandler(miSettings_Selected);
+              miSettings.DoesNotCloseMenu = true;
+            _mainMenu.Add(miSettings);
+
             MenuItem miQuit = new MenuItem("Quit");
               miQuit.Selected += new EventHandler(miQuit_Selected);
             _mainMenu.Add(miQuit);
@@ -102,7 +108,21 @@ namespace TelraNix.Bastille
             _mainMenuTrial.Add(miEdit);
             _mainMenuTrial.Add(miCredits);
             _mainMenuTrial.Add(miScreenSize);
+            _mainMenuTrial.Add(miSettings);
             _mainMenuTrial.Add(miQuit);
+        }
+
+        void miSettings_Selected(object sender, EventArgs e)
+        {
+            SoundEffects.CursorSelect.Play();
+            _settingsMenu.Focus();
+        }
+
+        void _settingsMenu_Closed(object sender, EventArgs e)
+        {
+            _settingsMenu.Visible = false;
+            _settingsMenu.Enabled = false;
+            _mainMenuViewer.Focus();
         }
 
         void miScreenSize_Selected(object sender, EventArgs e)
@@ -131,6 +151,13 @@ namespace TelraNix.Bastille
 
             _fader.SetDimensions(new Rectangle(0, 0, 23, 14));
             base.AddChildControl(_fader);
+
+            _settingsMenu = new SettingsMenu.SettingsMenuControl();
+              _settingsMenu.ShowLanguage = true;
+              _settingsMenu.Visible = false;
+              _settingsMenu.Enabled = false;
+              _settingsMenu.Closed += _settingsMenu_Closed;
+            base.AddChildControl(_settingsMenu);
 
 
             _pressStartSprite = GraphicsProvider.CreateTextSprite(Fonts.Vinque);
@@ -410,7 +437,7 @@ namespace TelraNix.Bastille
             }
             else
             {
-                if (_nextCommand == TitleScreenCommands.None && _fader.Stage == FaderStages.FullyFadedIn)
+                if (_nextCommand == TitleScreenCommands.None && _fader.Stage == FaderStages.FullyFadedIn && !_settingsMenu.Visible)
                 {
                     _mainMenuViewer.Visible = true;
                 }

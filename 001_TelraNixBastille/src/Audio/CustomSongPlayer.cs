@@ -82,10 +82,16 @@ namespace TelraNix.Bastille.Audio
                 _fadeTimer = Constants.MusicFadeTime;
         }
 
+        /// <summary>
+        /// Keeps the volume at the settings' (so a change applies at once) or runs a fade.
+        /// </summary>
         public void Update(GameTime gameTime)
         {
             if (_fadeTimer <= 0)
+            {
+                MediaPlayer.Volume = Volume;
                 return;
+            }
 
             if (--_fadeTimer == 0)
             {
