@@ -163,6 +163,37 @@ namespace TelraNix.Bastille.Tests.Helpers
                 process.WaitForExit();
         }
 
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>
+        /// Goes to the title, opens its menu ("Press Start") and moves the cursor to an item.
+        /// </summary>
+        public void OpenTitleMenuAt(string item)
+        {
+            Do(() => SceneManager.EnterScene(GameScenes.TitleScreen));
+            WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 600, "the title screen");
+            WaitFrames(70);
+            if (!Do(() => Field<bool>(SceneManager.TitleScreenInstance, "_startPressed")))
+                Press("Return");
+            MoveMenuCursorTo(Do(() => Field<Controls.MenuControl>(SceneManager.TitleScreenInstance, "_mainMenuViewer")), item);
+        }
+
+        /// <summary>
+        /// Presses Down until the menu's cursor is on the item.
+        /// </summary>
+        public void MoveMenuCursorTo(Controls.MenuControl menu, string item)
+        {
+            for (int presses = 0; Do(() => menu.CurrentMenuItem.Text) != item; presses++)
+            {
+                if (presses > 20 || !Do(() => menu.HasFocus))
+                    Assert.Fail("Cannot reach the menu item " + item + "; the cursor is on " + Do(() => menu.CurrentMenuItem.Text));
+                Press("Down");
+            }
+        }
+
         public void Dispose()
         {
             if (Game != null)

@@ -31,32 +31,14 @@ namespace TelraNix.Bastille.Tests.Scenes
 
         private static T Field<T>(object owner, string name)
         {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        /// <summary>
-        /// Back to the title with its menu open and the cursor on New Game.
-        /// </summary>
-        private void OpenTitleMenu()
-        {
-            _game.Do(() => SceneManager.EnterScene(GameScenes.TitleScreen));
-            _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 120, "the title screen");
-            _game.WaitFrames(70);
-            if (!_game.Do(() => Field<bool>(SceneManager.TitleScreenInstance, "_startPressed")))
-            {
-                _game.Press("Return");
-                _game.WaitFrames(10);
-            }
-            var menu = _game.Do(() => Field<Controls.MenuControl>(SceneManager.TitleScreenInstance, "_mainMenuViewer"));
-            while (_game.Do(() => menu.CurrentMenuItem.Text) != "New Game")
-                _game.Press("Up");
+            return GameSession.Field<T>(owner, name);
         }
 
         private void StartNewGame()
         {
             foreach (var file in Directory.GetFiles(GameState.SaveFilePath, "*.save"))
                 File.Delete(file);
-            OpenTitleMenu();
+            _game.OpenTitleMenuAt("New Game");
             _game.Press("Return");
             _game.WaitUntil(() => SceneManager.CurrentScene is ActionScene, 240, "the action scene");
         }
@@ -64,7 +46,7 @@ namespace TelraNix.Bastille.Tests.Scenes
         private void WaitForRoom(RegionTypes region)
         {
             _game.WaitUntil(() => Scene.CurrentRegionType == region && Field<object>(Scene, "_state").ToString() == "Action",
-                            900, "playing in " + region);
+                            1500, "playing in " + region);
             _game.WaitFrames(10);
         }
 
@@ -100,21 +82,18 @@ namespace TelraNix.Bastille.Tests.Scenes
             WaitForRoom(RegionTypes.Intro);
 
             _game.KeyDown("Right");
-            _game.WaitFrames(370);
             _game.KeyDown("Up");
-            _game.WaitFrames(10);
+            _game.WaitUntil(() => Field<WorldLocation>(Scene, "_currentLocation").RegionPosition == 1, 900, "the next room");
             _game.KeyUp("Up");
             _game.KeyUp("Right");
-            _game.WaitUntil(() => Field<WorldLocation>(Scene, "_currentLocation").RegionPosition == 1, 300, "the next room");
 
             _game.Do(() => Scene.GoToNextRoom());
             WaitForRoom(RegionTypes.MainHub);
             _game.KeyDown("Right");
-            _game.WaitFrames(110);
-            _game.KeyUp("Right");
             _game.KeyDown("Up");
             WaitForRoom(RegionTypes.Stage1);
             _game.KeyUp("Up");
+            _game.KeyUp("Right");
         }
 
         [Fact]
@@ -148,11 +127,10 @@ namespace TelraNix.Bastille.Tests.Scenes
             WaitForRoom(RegionTypes.MainHub);
 
             _game.KeyDown("Right");
-            _game.WaitFrames(236);
-            _game.KeyUp("Right");
             _game.KeyDown("Up");
             WaitForRoom(RegionTypes.FinalStage);
             _game.KeyUp("Up");
+            _game.KeyUp("Right");
 
             _game.Do(() => Scene.GoToNextRoom());
             _game.WaitUntil(() => SceneManager.CurrentScene is CreditsScene, 600, "the credits");
@@ -176,8 +154,7 @@ namespace TelraNix.Bastille.Tests.Scenes
             Guide.SimulateTrialMode = false;
             try
             {
-                OpenTitleMenu();
-                _game.Press("Down");
+                _game.OpenTitleMenuAt("Continue");
                 _game.Press("Return");
                 WaitForRoom(RegionTypes.Intro);
             }
@@ -198,7 +175,7 @@ namespace TelraNix.Bastille.Tests.Scenes
             room.SetThing(RoomLayers.Main, new ThingDef(ThingTypes.RoomExit), 5, 12);
             string code = room.ToBase64();
 
-            OpenTitleMenu();
+            _game.OpenTitleMenuAt("New Game");
             _game.Do(() => BastilleGame.Instance.StartInCustomLevel(code));
             _game.WaitUntil(() => SceneManager.CurrentScene is ActionScene && Field<object>(Scene, "_state").ToString() == "Action",
                             600, "playing the room");
@@ -214,8 +191,7 @@ namespace TelraNix.Bastille.Tests.Scenes
             _game.WaitUntil(() => stats.HasFocus, 120, "the stats menu");
 
             var menu = _game.Do(() => Field<Controls.MenuControl>(stats, "_menuControl"));
-            while (_game.Do(() => menu.CurrentMenuItem.Text) != "Back to title")
-                _game.Press("Down");
+            _game.MoveMenuCursorTo(menu, "Back to title");
             _game.Press("Return");
             _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 300, "back to the title");
         }

@@ -23,7 +23,7 @@ namespace TelraNix.Bastille.Tests.Scenes
 
         private static T Field<T>(object owner, string name)
         {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return GameSession.Field<T>(owner, name);
         }
 
         private Settings Current
@@ -48,14 +48,8 @@ namespace TelraNix.Bastille.Tests.Scenes
         [Fact]
         public void SettingsItemOfTheTitleOpensTheSettingsMenu()
         {
-            _game.Do(() => SceneManager.EnterScene(GameScenes.TitleScreen));
-            _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 120, "the title screen");
-            _game.WaitFrames(70);
-            if (!_game.Do(() => Field<bool>(SceneManager.TitleScreenInstance, "_startPressed")))
-                _game.Press("Return");
+            _game.OpenTitleMenuAt(MenuStrings.Settings);
             var menu = _game.Do(() => Field<MenuControl>(SceneManager.TitleScreenInstance, "_mainMenuViewer"));
-            while (_game.Do(() => menu.CurrentMenuItem.Text) != MenuStrings.Settings)
-                _game.Press("Down");
 
             _game.Press("Return");
             var settings = _game.Do(() => Field<SettingsMenuControl>(SceneManager.TitleScreenInstance, "_settingsMenu"));

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using TelraNix.Bastille.Tests.Helpers;
 using Xunit;
@@ -19,25 +18,6 @@ namespace TelraNix.Bastille.Tests.Scenes
             _game = game;
         }
 
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        /// <summary>
-        /// The title with its menu open and the cursor on an item.
-        /// </summary>
-        private void OpenTitleMenuAt(string item)
-        {
-            _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 600, "the title screen");
-            _game.WaitFrames(70);
-            if (!_game.Do(() => Field<bool>(SceneManager.TitleScreenInstance, "_startPressed")))
-                _game.Press("Return");
-            var menu = _game.Do(() => Field<Controls.MenuControl>(SceneManager.TitleScreenInstance, "_mainMenuViewer"));
-            while (_game.Do(() => menu.CurrentMenuItem.Text) != item)
-                _game.Press("Down");
-        }
-
         [Fact]
         public void StartGoesFromTheSplashToTheTitle()
         {
@@ -49,7 +29,7 @@ namespace TelraNix.Bastille.Tests.Scenes
         [Fact]
         public void CreditsScrollAndBackReturnsToTheTitle()
         {
-            OpenTitleMenuAt("Credits");
+            _game.OpenTitleMenuAt("Credits");
             _game.Press("Return");
             _game.WaitUntil(() => SceneManager.CurrentScene is CreditsScene, 200, "the credits");
             _game.WaitFrames(30);
@@ -66,7 +46,7 @@ namespace TelraNix.Bastille.Tests.Scenes
                 var save = GameState.CreateNew(Bastille.LevelData.WorldDef.SystemWorldPath, WorldTypes.System);
                 save.SaveGame();
             });
-            OpenTitleMenuAt("(Continue)");
+            _game.OpenTitleMenuAt("(Continue)");
             _game.Press("Return");
             _game.WaitFrames(120);
 

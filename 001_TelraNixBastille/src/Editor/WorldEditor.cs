@@ -21,6 +21,8 @@ namespace TelraNix.Bastille.Editor
         private StageLayoutControl _stageLayout;
         private RoomEditor _roomEditor;
         private MenuControl _mainMenu;
+        private Control _panelBeforeMenu;
+        private bool _worldChanged;
 
         static WorldEditor()
         {
@@ -48,7 +50,11 @@ namespace TelraNix.Bastille.Editor
             _mainMenu.Menu = BuildMainMenu();
             _mainMenu.Visible = false;
             _mainMenu.CursorMoved += (sender, e) => SoundEffects.CursorMove.Play();
-            _mainMenu.Closed += (sender, e) => _mainMenu.Visible = false;
+            _mainMenu.Closed += (sender, e) =>
+            {
+                _mainMenu.Visible = false;
+                _panelBeforeMenu.Focus();
+            };
             AddChildControl(_mainMenu);
 
             base.Initialize();
@@ -58,8 +64,13 @@ namespace TelraNix.Bastille.Editor
         private Menu BuildMainMenu()
         {
             var menu = new Menu { Header = MenuStrings.WorldEditor };
+            AddCommand(menu, "New world", EditorMainMenuCommands.NewWorld);
             AddCommand(menu, "Save world", EditorMainMenuCommands.SaveWorld);
             AddCommand(menu, "Test room", EditorMainMenuCommands.TestRoom);
+            AddCommand(menu, "Share level", EditorMainMenuCommands.ShareLevel);
+            AddCommand(menu, "Clear room", EditorMainMenuCommands.ClearCurrentRoom);
+            AddCommand(menu, "Change tileset", EditorMainMenuCommands.ChangeTileset);
+            AddCommand(menu, "Change music", EditorMainMenuCommands.ChangeMusic);
             AddCommand(menu, "Quit to title", EditorMainMenuCommands.QuitToTitle);
             return menu;
         }
@@ -76,8 +87,27 @@ namespace TelraNix.Bastille.Editor
             SoundEffects.CursorSelect.Play();
             switch (command)
             {
+                case EditorMainMenuCommands.NewWorld:
+                    SetWorld(WorldDef.CreateNewUserWorld());
+                    _panelBeforeMenu = _stageLayout;
+                    break;
                 case EditorMainMenuCommands.SaveWorld:
                     SaveWorld();
+                    break;
+                case EditorMainMenuCommands.ShareLevel:
+                    ShareLevel();
+                    break;
+                case EditorMainMenuCommands.ClearCurrentRoom:
+                    ClearCurrentRoom();
+                    break;
+                case EditorMainMenuCommands.ChangeTileset:
+                    _stageLayout.CurrentRegion.NextTileSet();
+                    _roomEditor.SetRegion(_stageLayout.CurrentRegion);
+                    break;
+                case EditorMainMenuCommands.ChangeMusic:
+                    var region = _stageLayout.CurrentRegion;
+                    region.SongID = region.SongID % (int)Songs.MAX + 1;
+                    _roomEditor.SetRegion(region);
                     break;
                 case EditorMainMenuCommands.TestRoom:
                     TestRoom();
@@ -94,6 +124,7 @@ namespace TelraNix.Bastille.Editor
         {
             MyWorld = world;
             _stageLayout.SetWorld(world);
+            _worldChanged = true;
         }
 
         /// <summary>
@@ -144,6 +175,42 @@ namespace TelraNix.Bastille.Editor
         }
 
         /// <summary>
+        /// The room under edit as a room code (what --level plays): written to SharedRoom.txt in
+        /// the game's folder and to the console.
+        /// </summary>
+        public string ShareLevel()
+        {
+            var room = _roomEditor.MyRoom;
+            if (room == null)
+            {
+                SoundEffects.Razz.Play();
+                return null;
+            }
+
+            string code = room.ToBase64();
+            File.WriteAllText(BastilleGame.MyApplicationFolder + "SharedRoom.txt", code);
+            Console.WriteLine("Room code: " + code);
+            return code;
+        }
+
+        /// <summary>
+        /// Empties the room under edit but for its walls all around.
+        /// </summary>
+        public void ClearCurrentRoom()
+        {
+            var room = _roomEditor.MyRoom;
+            if (room == null)
+                return;
+
+            var cleared = RoomDef.BuildEnclosedRoom();
+            for (int x = 0; x < Constants.RoomWidthInTiles; x++)
+                for (int y = 0; y < Constants.RoomHeightInTiles; y++)
+                    foreach (RoomLayers layer in Enum.GetValues(typeof(RoomLayers)))
+                        room.SetThing(layer, cleared.GetThing(layer, x, y), x, y);
+            _roomEditor.SetRoom(room);
+        }
+
+        /// <summary>
         /// Plays the room under edit, coming back here at its exit.
         /// </summary>
         public void TestRoom()
@@ -171,8 +238,9 @@ namespace TelraNix.Bastille.Editor
             BastilleGame.Screen.SetDimensions(Constants.EditorWidthInTiles, Constants.EditorHeightInTiles, false);
             HostGame.IsMouseVisible = true;
             base.Focus();
-            if (!_roomEditor.HasFocus)
+            if (_worldChanged || !_roomEditor.HasFocus)
                 _stageLayout.Focus();
+            _worldChanged = false;
         }
 
         public override void HandleInput()
@@ -187,6 +255,7 @@ namespace TelraNix.Bastille.Editor
             {
                 if (MyController.IsActionSet(PlayerActions.Back))
                 {
+                    _panelBeforeMenu = _roomEditor.HasFocus ? (Control)_roomEditor : _stageLayout;
                     _mainMenu.Focus();
                     return;
                 }
