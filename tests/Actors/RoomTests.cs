@@ -157,6 +157,23 @@ namespace TelraNix.Bastille.Tests.Actors
         }
 
         [Fact]
+        public void UnpoweredElevatorRidesBackAlongItsRailAndStopsAtItsEnd()
+        {
+            var room = Room(14);
+            for (int x = 3; x <= 8; x++)
+                room.SetThing(RoomLayers.Backdrop, new ThingDef(ThingTypes.StraightRail, Directions.EastWest), x, 5);
+            Put(room, new ThingDef(ThingTypes.Elevator, Directions.Right) { GroupID = 1 }, 6, 5);
+            Load(room);
+            var elevator = Find<StoppingElevator>();
+
+            Run(240);
+
+            // the rail's last cell, half of which the elevator reaches
+            Assert.Equal(3 * 16, Get(() => elevator.Body.XScreenPixels));
+            Assert.Equal(5 * 16 + 8, Get(() => elevator.Body.YScreenPixels));
+        }
+
+        [Fact]
         public void CollectingTheKeyOpensTheRoomExit()
         {
             var room = Room(2);

@@ -61,7 +61,8 @@ namespace TelraNix.Bastille.LevelData
                 case ThingTypes.TrapDoor: return new TrapDoor(GroupID, SwitchMode, Direction, style);
                 case ThingTypes.Elevator:
                 case ThingTypes.WeakElevator:
-                    return new StoppingElevator(GroupID, Direction, MoveSpeed, SwitchMode, style);
+                    return new StoppingElevator(GroupID, Direction, MoveSpeed, SwitchMode,
+                                                ThingType == ThingTypes.WeakElevator, style);
                 case ThingTypes.FloorSwitch: return new FloorSwitchToggle(GroupID, SwitchMode, Direction, style, false);
                 case ThingTypes.PressurePlateSingleUse: return new FloorSwitchToggle(GroupID, SwitchMode, Direction, style, true);
                 case ThingTypes.PressurePlateSpringloaded: return new FloorSwitchSpring(GroupID, SwitchMode, Direction, style);

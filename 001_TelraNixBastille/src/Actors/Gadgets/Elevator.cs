@@ -10,9 +10,14 @@ namespace TelraNix.Bastille.Actors.Gadgets
 		private Sprite _inactiveDecal;
 		
 		public StoppingElevator(int groupID, Directions moveDirection, MoveSpeeds speed, 
-		                        SwitchModes switchMode, GadgetStyles style)
+		                        SwitchModes switchMode, bool weak, GadgetStyles style)
 			: base(groupID, moveDirection, speed, style)
 		{
+			if (weak)
+			{
+				PushForceForward = Constants.WeakElevatorPushForceForward;
+				PushForceRear = Constants.WeakElevatorPushForceRear;
+			}
 			if (this.Style == GadgetStyles.Hidden)
 				this.Sprite = GraphicsProvider.CreateRegionTile(8, 0);
 			else if (this.Style == GadgetStyles.NoDecal)
@@ -31,6 +36,24 @@ namespace TelraNix.Bastille.Actors.Gadgets
 		protected override void OnMove()
 		{
 			SoundEffects.ElevatorStart.Play();
+		}
+
+		/// <summary>
+		/// Along the rail, forward when powered and back when not; none at the rail's end.
+		/// </summary>
+		protected override Directions GetDesiredDirection()
+		{
+			Directions queryDirection = Activated ? _facingDirection : _facingDirection.Opposite();
+			Directions next = RailProvider.GetNextDirection(this, queryDirection);
+			AtEndOfRail = next == queryDirection.Opposite();
+			return AtEndOfRail ? Directions.None : next;
+		}
+
+		protected override void MakeNextMove()
+		{
+			if (_desiredDirection != Directions.None)
+				_facingDirection = Activated ? _desiredDirection : _desiredDirection.Opposite();
+			base.MakeNextMove();
 		}
 
 		protected override void OnStopMoving()
@@ -74,9 +97,20 @@ namespace TelraNix.Bastille.Actors.Gadgets
 
 		public IRailSystem RailProvider { get; set; }
 		
-		protected bool AtEndOfRail { get; private set; }
+		protected bool AtEndOfRail { get; set; }
 
 		#endregion
+
+		protected override void SetPushForces()
+		{
+			KinematicBody.ForceCompass.SetAllForces(Constants.ImmobilePushForce);
+			if (_desiredDirection == Directions.None)
+				return;
+			if (RailProvider.CanMove(this, _desiredDirection))
+				KinematicBody.ForceCompass[_desiredDirection] = PushForceForward;
+			if (RailProvider.CanMove(this, _desiredDirection.Opposite()))
+				KinematicBody.ForceCompass[_desiredDirection.Opposite()] = PushForceRear;
+		}
 		
 		public Point GridPosition
 		{
