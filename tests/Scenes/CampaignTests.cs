@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using TelraNix.Bastille.Action;
 using TelraNix.Bastille.Actors;
+using TelraNix.Bastille.Actors.Dynamics;
 using TelraNix.Bastille.LevelData;
 using TelraNix.Bastille.Tests.Helpers;
 using Xunit;
@@ -109,6 +110,48 @@ namespace TelraNix.Bastille.Tests.Scenes
             _game.Press("Return");
 
             _game.WaitUntil(() => SceneManager.CurrentScene is TitleScreen, 300, "back to the title");
+        }
+
+        [Fact]
+        public void PauseMenuInAStageRestartsTheRoomSavesAndGoesBackToTheHub()
+        {
+            StartNewGame();
+            SkipIntroText();
+            WaitForRoom(RegionTypes.Intro);
+            _game.Do(() => Scene.GoToNextRoom());
+            _game.WaitUntil(() => Field<WorldLocation>(Scene, "_currentLocation").RegionPosition == 1, 300, "the second room");
+            _game.Do(() => Scene.GoToNextRoom());
+            WaitForRoom(RegionTypes.MainHub);
+            _game.KeyDown("Right");
+            _game.KeyDown("Up");
+            WaitForRoom(RegionTypes.Stage1);
+            _game.KeyUp("Up");
+            _game.KeyUp("Right");
+            int startX = _game.Do(() => Field<Goat>(Scene, "_player").Body.XScreenPixels);
+            _game.KeyDown("Right");
+            _game.WaitFrames(40);
+            _game.KeyUp("Right");
+            Assert.True(_game.Do(() => Field<Goat>(Scene, "_player").Body.XScreenPixels) > startX + 16);
+
+            var pause = _game.Do(() => Field<PauseMenu>(Scene, "_pauseMenu"));
+            _game.Press("Escape");
+            _game.MoveMenuCursorTo(Field<Controls.MenuControl>(pause, "MenuControl"), "Restart room ([)");
+            _game.Press("Return");
+            WaitForRoom(RegionTypes.Stage1);
+            Assert.True(_game.Do(() => Field<Goat>(Scene, "_player").Body.XScreenPixels) <= startX);
+
+            string saveFile = _game.Do(() => Scene.GameState.Filename);
+            File.Delete(saveFile);
+            _game.Press("Escape");
+            _game.MoveMenuCursorTo(Field<Controls.MenuControl>(pause, "MenuControl"), "Save Game");
+            _game.Press("Return");
+            _game.WaitFrames(10);
+            Assert.True(File.Exists(saveFile));
+
+            _game.Press("Escape");
+            _game.MoveMenuCursorTo(Field<Controls.MenuControl>(pause, "MenuControl"), "Back to The Gathering Place");
+            _game.Press("Return");
+            WaitForRoom(RegionTypes.MainHub);
         }
 
         [Fact]
