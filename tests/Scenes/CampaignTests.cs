@@ -51,6 +51,18 @@ namespace TelraNix.Bastille.Tests.Scenes
             _game.WaitFrames(10);
         }
 
+        /// <summary>
+        /// Holds Right and Up, as a player walks to the hub's next door and goes in.
+        /// </summary>
+        private void WalkThroughTheDoorTo(RegionTypes region)
+        {
+            _game.KeyDown("Right");
+            _game.KeyDown("Up");
+            WaitForRoom(region);
+            _game.KeyUp("Up");
+            _game.KeyUp("Right");
+        }
+
         private void SkipIntroText()
         {
             _game.WaitFrames(30);
@@ -90,11 +102,7 @@ namespace TelraNix.Bastille.Tests.Scenes
 
             _game.Do(() => Scene.GoToNextRoom());
             WaitForRoom(RegionTypes.MainHub);
-            _game.KeyDown("Right");
-            _game.KeyDown("Up");
-            WaitForRoom(RegionTypes.Stage1);
-            _game.KeyUp("Up");
-            _game.KeyUp("Right");
+            WalkThroughTheDoorTo(RegionTypes.Stage1);
         }
 
         [Fact]
@@ -122,11 +130,7 @@ namespace TelraNix.Bastille.Tests.Scenes
             _game.WaitUntil(() => Field<WorldLocation>(Scene, "_currentLocation").RegionPosition == 1, 300, "the second room");
             _game.Do(() => Scene.GoToNextRoom());
             WaitForRoom(RegionTypes.MainHub);
-            _game.KeyDown("Right");
-            _game.KeyDown("Up");
-            WaitForRoom(RegionTypes.Stage1);
-            _game.KeyUp("Up");
-            _game.KeyUp("Right");
+            WalkThroughTheDoorTo(RegionTypes.Stage1);
             int startX = _game.Do(() => Field<Goat>(Scene, "_player").Body.XScreenPixels);
             _game.KeyDown("Right");
             _game.WaitFrames(40);
@@ -169,11 +173,7 @@ namespace TelraNix.Bastille.Tests.Scenes
             });
             WaitForRoom(RegionTypes.MainHub);
 
-            _game.KeyDown("Right");
-            _game.KeyDown("Up");
-            WaitForRoom(RegionTypes.FinalStage);
-            _game.KeyUp("Up");
-            _game.KeyUp("Right");
+            WalkThroughTheDoorTo(RegionTypes.FinalStage);
 
             _game.Do(() => Scene.GoToNextRoom());
             _game.WaitUntil(() => SceneManager.CurrentScene is CreditsScene, 600, "the credits");
