@@ -145,6 +145,15 @@ namespace TelraNix.Bastille.Tests.Helpers
             WaitFrames(3);
         }
 
+        /// <summary>
+        /// Types the text as keystrokes, which reach the game as the window's text input.
+        /// </summary>
+        public void Type(string text)
+        {
+            Xdotool("type --delay 20 \"" + text + "\"");
+            WaitFrames(3);
+        }
+
         public void KeyDown(string key)
         {
             Xdotool("keydown " + key);

@@ -10,9 +10,13 @@ namespace TelraNix.Bastille.Controls
     public class Cursor : Control
     {
         private const int BlinkTime = 15;
+        private const int RepeatDelay = 15;
+        private const int RepeatInterval = 4;
 
         private Point _position;
         private int _blinkTimer;
+        private Directions _heldDirection;
+        private int _heldFrames;
 
         public Cursor()
         {
@@ -55,10 +59,19 @@ namespace TelraNix.Bastille.Controls
         }
 
         /// <summary>
-        /// Moves a cell; at the edge it stays and raises HitBoundary instead.
+        /// Moves a cell; at the edge it stays and raises HitBoundary instead. Called every frame
+        /// with the direction held, it moves at once, then again after a delay, then steadily.
         /// </summary>
         public bool Move(Directions direction)
         {
+            if (direction != _heldDirection)
+            {
+                _heldDirection = direction;
+                _heldFrames = 0;
+            }
+            else if (++_heldFrames < RepeatDelay || (_heldFrames - RepeatDelay) % RepeatInterval != 0)
+                return false;
+
             var target = _position.Offset(direction, 1);
             if (target == _position)
                 return false;

@@ -23,6 +23,7 @@ namespace TelraNix.Bastille.Editor
       private CheatSheetElement _csGroupID;
       private CheatSheetElement _csStyle;
       private CheatSheetElement _csSwitchMode;
+      private CheatSheetElement _csTabletText;
 
 
       public void SetThingTemplate(ThingDef thing, int mapX, int mapY, bool usingMouse)
@@ -61,6 +62,9 @@ namespace TelraNix.Bastille.Editor
          _csSwitchMode = new CheatSheetElement(MenuStrings.SwitchMode);
          _csSwitchMode.SetMappedAction(PlayerActions.EditToggleSwitchMode);
          _cheatSheet.AddElement(_csSwitchMode);
+         _csTabletText = new CheatSheetElement("Tablet text");
+         _csTabletText.SetMappedAction(PlayerActions.EditRenameRegion);
+         _cheatSheet.AddElement(_csTabletText);
          var csBackToEditor = new CheatSheetElement(MenuStrings.BackToRoomEditor);
          csBackToEditor.SetMappedAction(PlayerActions.EditProperties);
          _cheatSheet.AddElement(csBackToEditor);
@@ -142,6 +146,8 @@ namespace TelraNix.Bastille.Editor
          }
          else
             _csSwitchMode.Hidden = true;
+
+         _csTabletText.Hidden = !_thingTemplate.HasProperty(ThingProperties.InstanceID);
       }
 
       private bool HandleDirectionalInput()
@@ -242,6 +248,11 @@ namespace TelraNix.Bastille.Editor
          }
          else if (MyController.IsActionSet(PlayerActions.EditProperties))
             Close();
+         else if (MyController.IsActionSet(PlayerActions.EditRenameRegion) && _thingTemplate.HasProperty(ThingProperties.InstanceID))
+         {
+            var editor = SceneManager.WorldEditorInstance;
+            editor.EnterText(this, "Tablet text", editor.MyWorld.GetStoryText(_thingTemplate.InstanceID));
+         }
 
          if (_thingTemplate.HasProperty(ThingProperties.GroupID))
          {

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using TelraNix.Bastille.Controls;
 using TelraNix.Bastille.LevelData;
@@ -10,7 +12,7 @@ namespace TelraNix.Bastille.Editor
     /// The world editor scene: the stage layout and the room editor of one world side by side
     /// with the focused panel's cheat sheet, and the editor menu.
     /// </summary>
-    class WorldEditor : Control
+    class WorldEditor : Control, IKeyboardTextConsumer
     {
         private static readonly Rectangle CheatSheetArea = new Rectangle(Constants.RoomWidthInPixels, 0,
             Constants.EditorWidthInPixels - Constants.RoomWidthInPixels, Constants.EditorHeightInPixels);
@@ -21,7 +23,11 @@ namespace TelraNix.Bastille.Editor
         private StageLayoutControl _stageLayout;
         private RoomEditor _roomEditor;
         private MenuControl _mainMenu;
+        private MenuControl _openMenu;
+        private KeyboardTextEntry _textEntry;
         private Control _panelBeforeMenu;
+        private Control _panelBeforeText;
+        private Action<string> _setText;
         private bool _worldChanged;
 
         static WorldEditor()
@@ -43,6 +49,8 @@ namespace TelraNix.Bastille.Editor
             _stageLayout = new StageLayoutControl();
             _roomEditor.StageLayout = _stageLayout;
             _stageLayout.RoomEditor = _roomEditor;
+            _stageLayout.RenameRegionSelected += (sender, e) =>
+                EnterText(MenuStrings.RenameRegion, _stageLayout.CurrentRegion.Name, text => _stageLayout.CurrentRegion.Name = text);
             AddChildControl(_roomEditor);
             AddChildControl(_stageLayout);
 
@@ -57,17 +65,35 @@ namespace TelraNix.Bastille.Editor
             };
             AddChildControl(_mainMenu);
 
+            _openMenu = new MenuControl { Visible = false };
+            _openMenu.Closed += (sender, e) =>
+            {
+                _openMenu.Visible = false;
+                _panelBeforeMenu.Focus();
+            };
+            AddChildControl(_openMenu);
+
+            _textEntry = new KeyboardTextEntry { Visible = false };
+            _textEntry.Closed += (sender, e) => _panelBeforeText.Focus();
+            AddChildControl(_textEntry);
+
             base.Initialize();
             _mainMenu.AutoSizeAndCenter();
+            _mainMenu.TopLeftPosition = new Point(_mainMenu.TopLeftPosition.X, (Constants.EditorHeightInPixels - _mainMenu.Height) / 2);
         }
 
         private Menu BuildMainMenu()
         {
             var menu = new Menu { Header = MenuStrings.WorldEditor };
             AddCommand(menu, "New world", EditorMainMenuCommands.NewWorld);
+            AddCommand(menu, "Open world", EditorMainMenuCommands.OpenWorld);
             AddCommand(menu, "Save world", EditorMainMenuCommands.SaveWorld);
+            AddCommand(menu, "Save world as", EditorMainMenuCommands.SaveWorldAs);
+            AddCommand(menu, "Rename world", EditorMainMenuCommands.RenameWorld);
+            AddCommand(menu, "Name and author", EditorMainMenuCommands.EditNameAuthorInfo);
             AddCommand(menu, "Test room", EditorMainMenuCommands.TestRoom);
             AddCommand(menu, "Share level", EditorMainMenuCommands.ShareLevel);
+            AddCommand(menu, "Load room from code", EditorMainMenuCommands.LoadRoomFromBase64);
             AddCommand(menu, "Clear room", EditorMainMenuCommands.ClearCurrentRoom);
             AddCommand(menu, "Change tileset", EditorMainMenuCommands.ChangeTileset);
             AddCommand(menu, "Change music", EditorMainMenuCommands.ChangeMusic);
@@ -77,7 +103,7 @@ namespace TelraNix.Bastille.Editor
 
         private void AddCommand(Menu menu, string text, EditorMainMenuCommands command)
         {
-            var item = new MenuItem(text) { Tag = command };
+            var item = new MenuItem(text) { Tag = command, DoesNotCloseMenu = true };
             item.Selected += (sender, e) => RunCommand((EditorMainMenuCommands)((MenuItem)sender).Tag);
             menu.Add(item);
         }
@@ -85,14 +111,32 @@ namespace TelraNix.Bastille.Editor
         private void RunCommand(EditorMainMenuCommands command)
         {
             SoundEffects.CursorSelect.Play();
+            _mainMenu.Close();
             switch (command)
             {
                 case EditorMainMenuCommands.NewWorld:
                     SetWorld(WorldDef.CreateNewUserWorld());
-                    _panelBeforeMenu = _stageLayout;
+                    _stageLayout.Focus();
+                    break;
+                case EditorMainMenuCommands.OpenWorld:
+                    _openMenu.Menu = BuildOpenMenu();
+                    _openMenu.AutoSizeAndCenter();
+                    _openMenu.Focus();
                     break;
                 case EditorMainMenuCommands.SaveWorld:
                     SaveWorld();
+                    break;
+                case EditorMainMenuCommands.SaveWorldAs:
+                    EnterText("Save as", MyWorld.Title, SaveWorldAs);
+                    break;
+                case EditorMainMenuCommands.RenameWorld:
+                    EnterText("World name", MyWorld.Title, text => MyWorld.Title = text);
+                    break;
+                case EditorMainMenuCommands.EditNameAuthorInfo:
+                    EnterText("Author", MyWorld.Author, text => MyWorld.Author = text);
+                    break;
+                case EditorMainMenuCommands.LoadRoomFromBase64:
+                    EnterText("Room code", "", LoadRoomFromCode);
                     break;
                 case EditorMainMenuCommands.ShareLevel:
                     ShareLevel();
@@ -163,15 +207,53 @@ namespace TelraNix.Bastille.Editor
                 return;
             }
 
-            string filename = MyWorld.Filename;
-            if (filename == null)
-            {
-                Directory.CreateDirectory(CustomWorldsFolder);
-                string title = string.IsNullOrEmpty(MyWorld.Title) ? "World" : MyWorld.Title;
-                filename = CustomWorldsFolder + title + Constants.WorldFilenameSuffix;
-            }
+            SaveWorldTo(MyWorld.Filename ?? WorldFileInCustomFolder(MyWorld.Title));
+        }
+
+        /// <summary>
+        /// Saves the world to the custom worlds folder under the name given.
+        /// </summary>
+        public void SaveWorldAs(string name)
+        {
+            SaveWorldTo(WorldFileInCustomFolder(name));
+        }
+
+        private void SaveWorldTo(string filename)
+        {
+            Directory.CreateDirectory(CustomWorldsFolder);
             MyWorld.Save(filename);
             BastilleGame.User.Settings.SaveDefaultEditorFilename(filename);
+        }
+
+        private static string WorldFileInCustomFolder(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+                name = "World";
+            foreach (char c in Path.GetInvalidFileNameChars())
+                name = name.Replace(c, '_');
+            return CustomWorldsFolder + name + Constants.WorldFilenameSuffix;
+        }
+
+        /// <summary>
+        /// The game's own world, then the worlds in the custom worlds folder.
+        /// </summary>
+        private Menu BuildOpenMenu()
+        {
+            var menu = new Menu { Header = "Open world" };
+            var files = new List<string> { WorldDef.SystemWorldPath };
+            if (Directory.Exists(CustomWorldsFolder))
+                files.AddRange(Directory.GetFiles(CustomWorldsFolder, "*" + Constants.WorldFilenameSuffix).OrderBy(file => file));
+            foreach (var file in files)
+            {
+                var item = new MenuItem(Path.GetFileNameWithoutExtension(file)) { Tag = file };
+                item.Selected += (sender, e) =>
+                {
+                    SetWorld(WorldDef.Load((string)((MenuItem)sender).Tag));
+                    _panelBeforeMenu = _stageLayout;
+                };
+                menu.Add(item);
+            }
+            return menu;
         }
 
         /// <summary>
@@ -202,11 +284,39 @@ namespace TelraNix.Bastille.Editor
             if (room == null)
                 return;
 
-            var cleared = RoomDef.BuildEnclosedRoom();
+            CopyIntoCurrentRoom(RoomDef.BuildEnclosedRoom());
+        }
+
+        /// <summary>
+        /// Puts the room a room code holds in place of the room under edit.
+        /// </summary>
+        public void LoadRoomFromCode(string code)
+        {
+            RoomDef loaded;
+            try
+            {
+                loaded = RoomDef.FromBase64(code);
+            }
+            catch (FormatException)
+            {
+                loaded = null;
+            }
+            if (loaded == null || _roomEditor.MyRoom == null)
+            {
+                SoundEffects.Razz.Play();
+                return;
+            }
+            _roomEditor.MyRoom.StartPosition = loaded.StartPosition;
+            CopyIntoCurrentRoom(loaded);
+        }
+
+        private void CopyIntoCurrentRoom(RoomDef source)
+        {
+            var room = _roomEditor.MyRoom;
             for (int x = 0; x < Constants.RoomWidthInTiles; x++)
                 for (int y = 0; y < Constants.RoomHeightInTiles; y++)
                     foreach (RoomLayers layer in Enum.GetValues(typeof(RoomLayers)))
-                        room.SetThing(layer, cleared.GetThing(layer, x, y), x, y);
+                        room.SetThing(layer, source.GetThing(layer, x, y), x, y);
             _roomEditor.SetRoom(room);
         }
 
@@ -226,6 +336,30 @@ namespace TelraNix.Bastille.Editor
             SceneManager.ActionSceneInstance.SetWorld(MyWorld, null, ActionSceneModes.HostedByEditor);
             SceneManager.ActionSceneInstance.SetRegionDirectlyForEditing(region, region.GetRoomPosition(room.ID));
             SceneManager.EnterScene(GameScenes.Action);
+        }
+
+        #endregion
+
+        #region Text entry
+
+        /// <summary>
+        /// Opens the text entry over the focused panel; the consumer gets the text typed.
+        /// </summary>
+        public void EnterText(IKeyboardTextConsumer consumer, string headerText, string text)
+        {
+            _panelBeforeText = _roomEditor.HasFocus ? (Control)_roomEditor : _stageLayout;
+            _textEntry.Open(consumer, headerText, text);
+        }
+
+        private void EnterText(string headerText, string text, Action<string> setText)
+        {
+            _setText = setText;
+            EnterText(this, headerText, text);
+        }
+
+        public void SetKeyboardText(string text)
+        {
+            _setText(text);
         }
 
         #endregion

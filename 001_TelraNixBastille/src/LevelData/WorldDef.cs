@@ -45,6 +45,8 @@ namespace TelraNix.Bastille.LevelData
 
         public string Title { get; set; }
 
+        public string Author { get; set; }
+
         /// <summary>
         /// A world that ships with the game (it is loaded from the system worlds folder).
         /// </summary>
@@ -170,6 +172,7 @@ namespace TelraNix.Bastille.LevelData
                     {
                         case "WorldDef":
                             world.Title = reader["Title"] ?? "";
+                            world.Author = reader["Author"];
                             break;
                         case "Region":
                             var region = world.GetRegion((RegionTypes)Enum.Parse(typeof(RegionTypes), reader["Type"]));
@@ -191,9 +194,7 @@ namespace TelraNix.Bastille.LevelData
                 }
             }
 
-            world.Filename = path;
-            world.IsSystemWorld = Path.GetFileName(Path.GetDirectoryName(Path.GetFullPath(path))) ==
-                                  Path.GetFileName(Constants.SystemWorldsDataPathReadOnly.TrimEnd('/'));
+            world.SetFilename(path);
             return world;
         }
 
@@ -205,6 +206,8 @@ namespace TelraNix.Bastille.LevelData
                 writer.WriteStartElement("WorldDef");
                 writer.WriteAttributeString("FormatVersion", Constants.CurrentFileFormatVersion.ToString());
                 writer.WriteAttributeString("Title", Title);
+                if (Author != null)
+                    writer.WriteAttributeString("Author", Author);
 
                 writer.WriteStartElement("Regions");
                 foreach (var region in _regions)
@@ -236,7 +239,14 @@ namespace TelraNix.Bastille.LevelData
 
                 writer.WriteEndElement();
             }
+            SetFilename(path);
+        }
+
+        private void SetFilename(string path)
+        {
             Filename = path;
+            IsSystemWorld = Path.GetFileName(Path.GetDirectoryName(Path.GetFullPath(path))) ==
+                            Path.GetFileName(Constants.SystemWorldsDataPathReadOnly.TrimEnd('/'));
         }
 
         #endregion
