@@ -58,19 +58,11 @@ namespace TelraNix.Bastille.Editor
             _mainMenu.Menu = BuildMainMenu();
             _mainMenu.Visible = false;
             _mainMenu.CursorMoved += (sender, e) => SoundEffects.CursorMove.Play();
-            _mainMenu.Closed += (sender, e) =>
-            {
-                _mainMenu.Visible = false;
-                _panelBeforeMenu.Focus();
-            };
+            _mainMenu.Closed += Menu_Closed;
             AddChildControl(_mainMenu);
 
             _openMenu = new MenuControl { Visible = false };
-            _openMenu.Closed += (sender, e) =>
-            {
-                _openMenu.Visible = false;
-                _panelBeforeMenu.Focus();
-            };
+            _openMenu.Closed += Menu_Closed;
             AddChildControl(_openMenu);
 
             _textEntry = new KeyboardTextEntry { Visible = false };
@@ -80,6 +72,12 @@ namespace TelraNix.Bastille.Editor
             base.Initialize();
             _mainMenu.AutoSizeAndCenter();
             _mainMenu.TopLeftPosition = new Point(_mainMenu.TopLeftPosition.X, (Constants.EditorHeightInPixels - _mainMenu.Height) / 2);
+        }
+
+        private void Menu_Closed(object sender, EventArgs e)
+        {
+            ((Control)sender).Visible = false;
+            _panelBeforeMenu.Focus();
         }
 
         private Menu BuildMainMenu()
