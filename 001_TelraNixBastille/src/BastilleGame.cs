@@ -120,6 +120,8 @@ namespace TelraNix.Bastille
 		{
 			_screenSizeSmall = !_screenSizeSmall;
 			_filterGraphics = _screenSizeSmall;
+			Screen.SizeRatio = (float)CurrentScreenDrawArea.Width / ScreenDrawArea.Width;
+			Screen.ChangeDisplayModeNextUpdate(false);
 		}
 
 
@@ -448,7 +450,7 @@ namespace TelraNix.Bastille
             GraphicsDevice.Clear(Color.Black);
 
 
-            _spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
+            _spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, _filterGraphics ? SamplerState.LinearClamp : SamplerState.PointClamp, DepthStencilState.Default, RasterizerState.CullNone);
             _spriteBatch.Draw(CurrentRenderTarget, Screen.ExpandedViewportArea, Color.White);
 
             _spriteBatch.End();

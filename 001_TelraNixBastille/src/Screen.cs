@@ -33,6 +33,11 @@ namespace TelraNix.Bastille
         public float PixelScale { get; private set; }
 
         /// <summary>
+        /// Part of the display mode's size the image is drawn at (smaller for the title menu's Screen Size).
+        /// </summary>
+        public float SizeRatio { get; set; } = 1f;
+
+        /// <summary>
         /// Sets the size of the image in tiles (the room, or the larger editor view).
         /// </summary>
         public void SetDimensions(int widthInTiles, int heightInTiles, bool applyNow)
@@ -78,6 +83,7 @@ namespace TelraNix.Bastille
                 PixelScale = Math.Min(PixelScale * Constants.RoomWidthInPixels / _sourceWidth,
                                       PixelScale * Constants.RoomHeightInPixels / _sourceHeight);
             }
+            PixelScale *= SizeRatio;
             _game.Window.IsBorderless = fullscreen;
             _graphics.ApplyChanges();
             if (fullscreen)

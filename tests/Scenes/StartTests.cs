@@ -38,6 +38,24 @@ namespace TelraNix.Bastille.Tests.Scenes
         }
 
         [Fact]
+        public void ScreenSizeDrawsTheFrameSmallerAndCentredUntilPickedAgain()
+        {
+            var large = _game.Do(() => BastilleGame.Screen.ExpandedViewportArea);
+            _game.OpenTitleMenuAt("Screen Size");
+            _game.Press("Return");
+            _game.WaitFrames(2);
+            var small = _game.Do(() => BastilleGame.Screen.ExpandedViewportArea);
+
+            Assert.InRange(small.Width, large.Width * 993 / 1104 - 1, large.Width * 993 / 1104 + 1);
+            Assert.InRange(small.Center.X, large.Center.X - 1, large.Center.X + 1);
+            Assert.InRange(small.Center.Y, large.Center.Y - 1, large.Center.Y + 1);
+
+            _game.Press("Return");
+            _game.WaitFrames(2);
+            Assert.Equal(large, _game.Do(() => BastilleGame.Screen.ExpandedViewportArea));
+        }
+
+        [Fact]
         public void TrialRefusesContinueWhenASaveExists()
         {
             Assert.True(Guide.IsTrialMode);
