@@ -331,6 +331,7 @@ namespace TelraNix.Bastille.Physics
 			if (newVelocity < 0)
 			{
 				direction = direction.Opposite();
+				newVelocity = -newVelocity;
 			}
 			if (newVelocity > 7936)
 			{

@@ -101,6 +101,7 @@ namespace TelraNix.Bastille.Physics
             {
                 foreach (var potentialWall in adjacentSector.KinematicBodies)
                 {
+                    if (potentialWall == checkBody) continue;
                     if (!CanBlock(checkBody, potentialWall)) continue;
                     
                     // Consider the body blocked only if it can be blocked 
@@ -736,11 +737,13 @@ namespace TelraNix.Bastille.Physics
                             if ((orientation != Directions.None) && (diff < 16))
                             {
                                 dynamicBody.ClipToEdge(wall, orientation);
+                                clipped = true;
                             }
                         }
                         else if (clippingEdge != Directions.None)
                         {
                             dynamicBody.ClipToEdge(wall, clippingEdge);
+                            clipped = true;
                         }
                     }
                 }

@@ -516,7 +516,7 @@ namespace TelraNix.Bastille.Physics
             get { return _supportingBody; }
             private set
             {
-                if (value == null && _supportingBody != null)
+                if (_supportingBody != null)
                     _supportingBody.Landed -= _supportingBody_Landed;
 
                 _supportingBody = value;

@@ -75,6 +75,57 @@ namespace TelraNix.Bastille.Tests.Physics
         }
 
         [Fact]
+        public void BlockPushedOntoAnotherSupportHearsOnlyItsNewSupport()
+        {
+            AddFloor(216);
+            var oldFloor = AddWall(104, 200);
+            AddWall(120, 200);
+            var oldSupport = Add(new KinematicBody(false, true, ClippingModes.ClipsAllBodyTypes), 104, 184);
+            var newSupport = Add(new KinematicBody(false, true, ClippingModes.ClipsAllBodyTypes), 120, 184);
+            var block = Add(new KinematicBody(false, true, ClippingModes.ClipsAllBodyTypes), 104, 168);
+            RunFrames(5);
+            Assert.Same(oldSupport, block.SupportingBody);
+
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(block.TryMove(Directions.Right, 256));
+                RunFrames(20);
+            }
+            Assert.Same(newSupport, block.SupportingBody);
+
+            int landings = 0;
+            block.Landed += (sender, e) => landings++;
+            oldFloor.Destroy();
+            RunFrames(40);
+
+            Assert.Equal(200, oldSupport.YScreenPixels);
+            Assert.Equal(0, landings);
+        }
+
+        [Fact]
+        public void KinematicBodyIsBlockedByOtherKinematicsOnly()
+        {
+            var block = Add(new KinematicBody(false, true, ClippingModes.ClipsAllBodyTypes), 104, 104);
+            RunFrames(1);
+            Assert.False(_room.IsBlockedByKinematic(block));
+
+            AddWall(104, 104);
+            RunFrames(1);
+            Assert.True(_room.IsBlockedByKinematic(block));
+        }
+
+        [Fact]
+        public void NegativeMinimumVelocityIsAMinimumTheOtherWay()
+        {
+            var goat = Add(new DynamicBody(false, true), 100, 100);
+
+            goat.SetMinimumVelocity(Directions.Left, -300);
+            Assert.Equal(300, goat.VelocityX);
+            goat.SetMinimumVelocity(Directions.Up, -200);
+            Assert.Equal(200, goat.VelocityY);
+        }
+
+        [Fact]
         public void DynamicBodyIsStoppedByWall()
         {
             AddFloor(216);
