@@ -352,7 +352,11 @@ namespace TelraNix.Bastille
                         SceneManager.EnterScene(GameScenes.Action);
                     }
                 }
-                catch { }
+                catch (Exception e)
+                {
+                    CustomSaveToLoad = null;
+                    Console.Error.WriteLine("Cannot load the saved game: " + e.Message);
+                }
             }
 
             GameTimeThisFrame = gameTime;

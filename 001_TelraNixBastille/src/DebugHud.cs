@@ -132,6 +132,8 @@ namespace TelraNix.Bastille
 
             LogEvent e = new LogEvent(o.ToString());
             _eventLogQueue.Add(e);
+            if (_eventLogQueue.Count > MaxLogSize)
+                _eventLogQueue.RemoveAt(0);
         }
     }
 }

@@ -126,7 +126,7 @@ namespace TelraNix.Bastille
 
 			writer.WriteStartElement("Statistics");
 			writer.WriteStartElement("TotalTime");
-			writer.WriteAttributeString("Hours", _totalTime.Hours.ToString());
+			writer.WriteAttributeString("Hours", ((int)_totalTime.TotalHours).ToString());
 			writer.WriteAttributeString("Minutes", _totalTime.Minutes.ToString());
 			writer.WriteAttributeString("Seconds", _totalTime.Seconds.ToString());
 			writer.WriteEndElement();
@@ -213,7 +213,7 @@ namespace TelraNix.Bastille
         {
             get
             {
-                string text = _totalTime.Hours.ToString("0");
+                string text = ((int)_totalTime.TotalHours).ToString("0");
 
                 text += ":" + _totalTime.Minutes.ToString("00");
                 text += ":" + _totalTime.Seconds.ToString("00");

@@ -94,6 +94,10 @@ namespace TelraNix.Bastille
 					xw.WriteAttributeString("SfxVolume", SfxVolume.ToString() );
 					xw.WriteEndElement();
 
+					xw.WriteStartElement("General");
+					xw.WriteAttributeString("CpuOverloadMode", ((int)CpuOverloadMode).ToString() );
+					xw.WriteEndElement();
+
 					xw.WriteStartElement("Controls");
 					EntityController controller = BastilleGame.PlayerOneController;
 					xw.WriteStartElement("Keys");

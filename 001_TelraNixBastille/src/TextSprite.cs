@@ -127,7 +127,7 @@ namespace TelraNix.Bastille
             HoldOnFullTime = holdTime;
             FadeOutTime = fadeOutTime;
 
-            if (fadeOutTime > 0)
+            if (fadeInTime > 0)
             {
                 //Fade in!
                 _faderStage = FaderStages.FadingIn;
@@ -135,9 +135,9 @@ namespace TelraNix.Bastille
             }
             else
             {
-                //Skip straight to fading out, saves time.
-                _faderStage = FaderStages.FadingOut;
-                _fadeTimer = FadeOutTime;
+                //Skip straight to holding on full, saves time.
+                _faderStage = FaderStages.FullyFadedIn;
+                _fadeTimer = HoldOnFullTime;
             }
         }
 

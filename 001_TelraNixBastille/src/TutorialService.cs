@@ -85,7 +85,7 @@ namespace TelraNix.Bastille
             Active = true;
             _fadeInTimer = FadeInTime;
             _messageTextSprite = gfx.CreateTextSprite( Fonts.Vinque );
-            _messageTextSprite.Text = "Press { to Jump.";
+            _messageTextSprite.Text = ActionText ?? "Press { to Jump.";
             _messageTextSprite.Shadowed = true;
             _messageTextSprite.SetPosition( 3, 22 );
             _buttonIconSprite = gfx.CreateButtonIcon( ActionButton );

@@ -230,6 +230,31 @@ namespace TelraNix.Bastille.Tests.Actors
         }
 
         [Fact]
+        public void MouseLetsGoOfAWallThatIsGone()
+        {
+            var room = Room(12);
+            for (int y = 6; y <= 12; y++)
+                Put(room, new ThingDef(ThingTypes.Wall), 6, y);
+            Load(room);
+            Hold("Left", 4);
+            _game.Press("c");
+            var mouse = Get(() => _goat.ScarabLink.Mouse);
+            _game.WaitUntil(() => mouse.DynamicBody.FeetDirection == Directions.Left && mouse.Body.YScreenPixels < 160, 200, "the mouse up the wall");
+
+            _game.Do(() =>
+            {
+                foreach (var wall in ((System.Collections.Generic.List<Actor>)typeof(RoomInstance)
+                    .GetField("Actors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_room)).OfType<Wall>())
+                    if (wall.StartingGridPosition.X == 6)
+                        wall.Destroy();
+            });
+            Run(60);
+
+            Assert.Equal(Directions.Down, Get(() => mouse.DynamicBody.FeetDirection));
+            Assert.Equal(13 * 16 - 3, Get(() => mouse.Body.YScreenPixels));
+        }
+
+        [Fact]
         public void EveryThingOfThePaletteBecomesAnActor()
         {
             var palette = (ThingDef[,])typeof(ThingSelector).GetField("_thingDefGrid", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -243,6 +268,7 @@ namespace TelraNix.Bastille.Tests.Actors
                 Assert.True(actor != null, thing.ThingType + " has no actor");
                 Assert.Equal(new Point(3, 4), actor.StartingGridPosition);
             }
+            Assert.NotNull(_game.Do(() => new ThingDef(ThingTypes.BouncingElevator).CreateActor(3, 4)));
         }
     }
 }

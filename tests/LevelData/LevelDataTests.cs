@@ -125,6 +125,10 @@ namespace TelraNix.Bastille.Tests.LevelData
             world.DeleteRoom(id);
             Assert.Null(world.GetRoom(RegionTypes.Intro, 0));
             Assert.Null(world.GetRoom(id));
+
+            int stageRoom = world.AddRoom(RoomDef.BuildEnclosedRoom(), RegionTypes.Stage1, 0);
+            world.DeleteRoom(stageRoom);
+            Assert.Equal(0, world.GetRegion(RegionTypes.Stage1).Length);
         }
 
         [Fact]
@@ -140,7 +144,7 @@ namespace TelraNix.Bastille.Tests.LevelData
             state.MyWorld = world;
             state.SetRegionComplete(RegionTypes.Intro);
             state.SetRegionProgress(RegionTypes.Stage1, 1);
-            state.AddTime(new TimeSpan(1, 2, 3));
+            state.AddTime(new TimeSpan(26, 2, 3));
             state.AddPlayerDeath();
             state.OpenDoor(RegionTypes.Stage1);
             Assert.True(state.SaveGame());
@@ -152,7 +156,8 @@ namespace TelraNix.Bastille.Tests.LevelData
 
                 Assert.True(loaded.IsRegionComplete(RegionTypes.Intro));
                 Assert.Equal(1, loaded.GetRegionProgress(RegionTypes.Stage1));
-                Assert.Equal(new TimeSpan(1, 2, 3), loaded.TotalTime);
+                Assert.Equal(new TimeSpan(26, 2, 3), loaded.TotalTime);
+                Assert.Equal("26:02:03", loaded.TotalTimeString);
                 Assert.Equal(1, loaded.TotalDeathCount);
                 Assert.Equal(DoorStates.Open, loaded.GetDoorState(RegionTypes.Stage1));
                 Assert.Equal(state.SaveSlotID, loaded.SaveSlotID);

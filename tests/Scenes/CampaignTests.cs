@@ -200,6 +200,18 @@ namespace TelraNix.Bastille.Tests.Scenes
                 _game.OpenTitleMenuAt("Continue");
                 _game.Press("Return");
                 WaitForRoom(RegionTypes.Intro);
+
+                // A save whose world cannot be read is given up, not tried again every frame.
+                string lostSave = _game.Do(() =>
+                {
+                    var state = GameState.CreateNew("Lost World" + Constants.WorldFilenameSuffix, WorldTypes.Custom);
+                    state.SaveGame();
+                    return state.Filename;
+                });
+                Assert.True(_game.Do(() => _game.Game.StartFromSavedGame(Path.Combine(GameSession.DataFolder, "Lost World" + Constants.WorldFilenameSuffix), lostSave)));
+                _game.WaitFrames(3);
+                File.Delete(lostSave);
+                Assert.Null(_game.Do(() => Field<string[]>(_game.Game, "CustomSaveToLoad")));
             }
             finally
             {

@@ -130,6 +130,24 @@ namespace TelraNix.Bastille.Tests.Scenes
         }
 
         [Fact]
+        public void CpuOverloadModeIsKept()
+        {
+            _game.Do(() => Current.CpuOverloadMode = CpuOverloadModes.Slowdown);
+            try
+            {
+                Assert.Equal(CpuOverloadModes.Slowdown, ReadAgain().CpuOverloadMode);
+            }
+            finally
+            {
+                _game.Do(() =>
+                {
+                    Current.CpuOverloadMode = CpuOverloadModes.SkipFrames;
+                    Current.Save();
+                });
+            }
+        }
+
+        [Fact]
         public void FrenchGivesFrenchMenusAndIsKept()
         {
             try

@@ -582,6 +582,7 @@ namespace TelraNix.Bastille.Action
                     else if (--_frameSkipTimer < 0)
                     {
                         _frameSkipTimer = 1;
+                        return;
                     }
                 }
             }

@@ -316,10 +316,10 @@ namespace TelraNix.Bastille.Actors
         {
             // Check my pixel position against the grid position's pixel boundaries.
             
-            if (Body.XScreenPixels < gridX * 16 + 8 || Body.XScreenPixels >= gridX * 16 + 8 + 16)
+            if (Body.XScreenPixels < gridX * 16 || Body.XScreenPixels >= gridX * 16 + 16)
                 return false;
 
-            if (Body.YScreenPixels < gridY * 16 + 8 || Body.YScreenPixels >= gridY * 16 + 8 + 16)
+            if (Body.YScreenPixels < gridY * 16 || Body.YScreenPixels >= gridY * 16 + 16)
                 return false;
 
             return true;

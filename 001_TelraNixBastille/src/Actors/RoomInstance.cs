@@ -318,6 +318,8 @@ namespace TelraNix.Bastille.Actors
                 CollisionProvider.RemoveBody(actor.Body);
                 if (actor is Gadget)
                     PowerPlant.DisconnectRelay((actor as Gadget).Relay, (actor as Gadget).GroupID);
+                if (actor is ILoopingSoundEmitter)
+                    _loopingSoundEmitters.Remove(actor as ILoopingSoundEmitter);
             }
             ExpiredActors.Clear();
         }

@@ -178,7 +178,7 @@ namespace TelraNix.Bastille.Editor
                return true;
             }
          }
-         else if (applicableDir != Directions.None)
+         else if (_thingTemplate.HasProperty(ThingProperties.Direction))
          {
             _thingTemplate.Direction = applicableDir;
             return true;

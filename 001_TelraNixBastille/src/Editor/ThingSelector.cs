@@ -92,7 +92,7 @@ namespace TelraNix.Bastille.Editor
                 if (drawBox.Contains(mousePosition))
                 {
                     Point pt = new Point(
-                        mousePosition.X - 8,
+                        mousePosition.X - 8 - this.MyArea.X,
                         mousePosition.Y - 16 - this.MyArea.Y);
 
 

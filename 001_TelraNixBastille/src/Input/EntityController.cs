@@ -322,6 +322,7 @@ namespace TelraNix.Bastille.Input
 			CheckNewInput (PlayerActions.OpenEditor);
 			CheckNewInput (PlayerActions.OK);
 
+			ModifyClearGameState = false;
 			if (IsKeyDown (Keys.F11))
 			{
 				_lastInputMethod = InputMethods.Keyboard;

@@ -61,6 +61,7 @@ namespace TelraNix.Bastille.LevelData
                 case ThingTypes.TrapDoor: return new TrapDoor(GroupID, SwitchMode, Direction, style);
                 case ThingTypes.Elevator:
                 case ThingTypes.WeakElevator:
+                case ThingTypes.BouncingElevator:
                     return new StoppingElevator(GroupID, Direction, MoveSpeed, SwitchMode,
                                                 ThingType == ThingTypes.WeakElevator, style);
                 case ThingTypes.FloorSwitch: return new FloorSwitchToggle(GroupID, SwitchMode, Direction, style, false);

@@ -107,6 +107,8 @@ namespace TelraNix.Bastille.LevelData
         public void DeleteRoom(int roomID)
         {
             _rooms.Remove(roomID);
+            foreach (var region in _regions)
+                region.RemoveRoomEntryAt(region.GetRoomPosition(roomID));
         }
 
         /// <summary>

@@ -10,7 +10,8 @@ namespace TelraNix.Bastille.Actors.Dynamics
 
         protected override void OnDestroyed()
         {
-            _blade.Destroy();
+            if (_blade != null)
+                _blade.Destroy();
             var particle = new Particle(new TileIndex(0, 5, 7, 3));
             particle.Body.SuspendCollisionDetection = true;
             particle.DoubleSize = true;
@@ -20,7 +21,8 @@ namespace TelraNix.Bastille.Actors.Dynamics
             Destroy();
 
             // Explode into fragments.
-            _blade.Destroy();
+            if (_blade != null)
+                _blade.Destroy();
             SoundEffects.Explosion.Play();
             SpawnDebris(-256, -768);
             SpawnDebris(-256, 128);

@@ -46,6 +46,8 @@ namespace TelraNix.Bastille.Actors.Dynamics
 
         protected override void OnDestroyed()
         {
+            if (_destroyedPosition.X == -100)
+                _destroyedPosition = Body.PositionPixel;
             var particle = new Particle(BurstTileIndex);
             particle.WarpToScreenPosition(_destroyedPosition);
             particle.Body.SuspendCollisionDetection = true;

@@ -149,7 +149,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 
 		protected virtual void LoseGrip()
 		{
-			if (!DynamicBody.IsSupported)
+			if (!DynamicBody.IsSupported && DynamicBody.FeetDirection == Directions.Down)
 				return;
 
 			// If we're facing up...

@@ -31,6 +31,7 @@ namespace TelraNix.Bastille.Actors.Gadgets
 		public void RemoveRelay(Relay relay)
 		{
 			_relays.Remove(relay);
+			relay.ConnectionStateChangedLocally -= relay_ConnectionStateChanged;
 		}
 
 		public void PowerUp()
@@ -99,6 +100,8 @@ namespace TelraNix.Bastille.Actors.Gadgets
 
 		public void ClearAll()
 		{
+			foreach (Relay relay in _relays)
+				relay.ConnectionStateChangedLocally -= relay_ConnectionStateChanged;
 			_relays.Clear();
 		}
 		

@@ -63,12 +63,12 @@ namespace TelraNix.Bastille.Actors.Gadgets
 			{
 				_circuitFound = false;
 				_powerOnTimer = 0;
-			}
 
-			// Adjust deep bounds of obstruction.
-			this.Body.HalfHeightSubpixel = 2048;
-			this.Body.HalfWidthSubpixel = 2048;
-			this.Body.CacheDynamicObstructionRect();
+				// Adjust deep bounds of obstruction.
+				this.Body.HalfHeightSubpixel = 2048;
+				this.Body.HalfWidthSubpixel = 2048;
+				this.Body.CacheDynamicObstructionRect();
+			}
 		}
 
 		public override void SetIntention()

@@ -53,6 +53,7 @@ namespace TelraNix.Bastille.Actors.Kinematics {
             if(_connectedMachines.Count == 0) {
                 _circuitFound = false;
                 _powerOnTimer = 0;
+                this.Body.DoNotClipDynamics = false;
             }
         }
 
