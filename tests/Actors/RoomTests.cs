@@ -89,14 +89,18 @@ namespace TelraNix.Bastille.Tests.Actors
             return _game.Do(read);
         }
 
+        /// <summary>
+        /// The room's actors of a kind (read on the game's thread).
+        /// </summary>
+        private TActor[] FindAll<TActor>() where TActor : Actor
+        {
+            return _game.Do(() => ((System.Collections.Generic.List<Actor>)typeof(RoomInstance)
+                .GetField("Actors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_room)).OfType<TActor>().ToArray());
+        }
+
         private TActor Find<TActor>() where TActor : Actor
         {
-            return _game.Do(() =>
-            {
-                var actors = (System.Collections.Generic.List<Actor>)typeof(RoomInstance)
-                    .GetField("Actors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_room);
-                return actors.OfType<TActor>().FirstOrDefault();
-            });
+            return FindAll<TActor>().FirstOrDefault();
         }
 
         [Fact]
@@ -145,8 +149,7 @@ namespace TelraNix.Bastille.Tests.Actors
             Put(room, new ThingDef(ThingTypes.MovingBlock, Directions.Up) { GroupID = 1 }, 12, 8);
             Put(room, new ThingDef(ThingTypes.MovingBlock, Directions.Up) { GroupID = 2 }, 16, 8);
             Load(room);
-            var blocks = _game.Do(() => ((System.Collections.Generic.List<Actor>)typeof(RoomInstance)
-                .GetField("Actors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_room)).OfType<GearBlock>().ToArray());
+            var blocks = FindAll<GearBlock>();
             int[] startY = blocks.Select(b => Get(() => b.Body.YScreenPixels)).ToArray();
 
             Hold("Right", 40);
@@ -241,12 +244,11 @@ namespace TelraNix.Bastille.Tests.Actors
             var mouse = Get(() => _goat.ScarabLink.Mouse);
             _game.WaitUntil(() => mouse.DynamicBody.FeetDirection == Directions.Left && mouse.Body.YScreenPixels < 160, 200, "the mouse up the wall");
 
+            var column = FindAll<Wall>().Where(wall => wall.StartingGridPosition.X == 6).ToArray();
             _game.Do(() =>
             {
-                foreach (var wall in ((System.Collections.Generic.List<Actor>)typeof(RoomInstance)
-                    .GetField("Actors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_room)).OfType<Wall>())
-                    if (wall.StartingGridPosition.X == 6)
-                        wall.Destroy();
+                foreach (var wall in column)
+                    wall.Destroy();
             });
             Run(60);
 
