@@ -295,6 +295,8 @@ namespace TelraNix.Bastille.Physics
         {
             _bodyTable.Clear();
             _allBodies.Clear();
+            _bodiesToAdd.Clear();
+            _bodiesToRemove.Clear();
             foreach (var sector in _screenSectorList)
                 sector.ClearBodies();
         }
@@ -579,10 +581,10 @@ namespace TelraNix.Bastille.Physics
 
             foreach (var body in _bodiesToRemove)
             {
+                _bodyTable.TryGetValue(body, out var sector);
                 _bodyTable.Remove(body);
                 _allBodies.Remove(body);
-                var sector = GetSectorForPosition(body.XScreenPixels,body.YScreenPixels);
-                sector.RemoveBody(body);
+                sector?.RemoveBody(body);
             }
             _bodiesToRemove.Clear();
 
