@@ -1,8 +1,6 @@
 using System;
-using OpenTK.Graphics;
 
 namespace OpenTK.Graphics
-
 {
     public class GraphicsContext
     {
