@@ -618,7 +618,7 @@ namespace TelraNix.Bastille.Physics
 		public void CheckWithinRoomBounds(MovementAxis axis, int max)
 		{
 			Directions directions = Directions.None;
-			RoomBoundsState roomBoundsState = RoomBoundsState.None;
+			RoomBoundsState roomBoundsState = RoomBoundsState.WithinRoom;
 			Rectangle dynamicObstructionRect = this.DynamicObstructionRect;
 			if (axis == MovementAxis.Horizontal)
 			{
@@ -627,11 +627,11 @@ namespace TelraNix.Bastille.Physics
 					directions = Directions.Left;
 					if (dynamicObstructionRect.Right <= 0)
 					{
-						roomBoundsState = RoomBoundsState.EnteredFully;
+						roomBoundsState = RoomBoundsState.CompletelyLeftRoom;
 					}
 					else
 					{
-						roomBoundsState = RoomBoundsState.EnteredPartially;
+						roomBoundsState = RoomBoundsState.PartiallyLeavingRoom;
 					}
 				}
 				else if (dynamicObstructionRect.Right >= max)
@@ -639,11 +639,11 @@ namespace TelraNix.Bastille.Physics
 					directions = Directions.Right;
 					if (dynamicObstructionRect.Left >= max)
 					{
-						roomBoundsState = RoomBoundsState.EnteredFully;
+						roomBoundsState = RoomBoundsState.CompletelyLeftRoom;
 					}
 					else
 					{
-						roomBoundsState = RoomBoundsState.EnteredPartially;
+						roomBoundsState = RoomBoundsState.PartiallyLeavingRoom;
 					}
 				}
 			}
@@ -652,11 +652,11 @@ namespace TelraNix.Bastille.Physics
 				directions = Directions.Down;
 				if (dynamicObstructionRect.Top >= max)
 				{
-					roomBoundsState = RoomBoundsState.EnteredFully;
+					roomBoundsState = RoomBoundsState.CompletelyLeftRoom;
 				}
 				else
 				{
-					roomBoundsState = RoomBoundsState.EnteredPartially;
+					roomBoundsState = RoomBoundsState.PartiallyLeavingRoom;
 				}
 			}
 			else
@@ -666,15 +666,15 @@ namespace TelraNix.Bastille.Physics
 					directions = Directions.Up;
 					if (dynamicObstructionRect.Bottom <= 0)
 					{
-						roomBoundsState = RoomBoundsState.EnteredFully;
+						roomBoundsState = RoomBoundsState.CompletelyLeftRoom;
 					}
 					else
 					{
-						roomBoundsState = RoomBoundsState.EnteredPartially;
+						roomBoundsState = RoomBoundsState.PartiallyLeavingRoom;
 					}
 				}
 			}
-			if (roomBoundsState != RoomBoundsState.None && this.LeavingRoom != null)
+			if (roomBoundsState != RoomBoundsState.WithinRoom && this.LeavingRoom != null)
 			{
 				this.LeavingRoom(this, roomBoundsState, directions);
 			}

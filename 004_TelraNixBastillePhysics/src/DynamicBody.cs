@@ -132,9 +132,9 @@ namespace TelraNix.Bastille.Physics
             {
                 case ZoomerTypes.Ground:
                     return (direction == Directions.Down);
-                case ZoomerTypes.Right:
+                case ZoomerTypes.CanWalkUpWalls:
                     return (direction != Directions.Up);
-                case ZoomerTypes.Left:
+                case ZoomerTypes.CanWalkOnCeilings:
                     return true;
                 default:
                     return false;

@@ -34,16 +34,16 @@ namespace TelraNix.Bastille
 
     public enum RoomBoundsState
     {
-        None,
-        EnteredPartially,
-        EnteredFully
+        WithinRoom,
+        PartiallyLeavingRoom,
+        CompletelyLeftRoom
     }
 
     public enum ZoomerTypes
     {
         Ground,
-        Right, // climbs walls
-        Left // climbs walls and ceilings
+        CanWalkUpWalls,
+        CanWalkOnCeilings
     }
 
     public enum RotationDirections

@@ -147,18 +147,18 @@ namespace TelraNix.Bastille.Tests.Physics
         {
             var goat = Add(new DynamicBody(false, true), 100, 100);
             goat.AffectedByGravity = false;
-            RoomBoundsState lastState = RoomBoundsState.None;
+            RoomBoundsState lastState = RoomBoundsState.WithinRoom;
             Directions leaveDirection = Directions.None;
             goat.LeavingRoom += (body, state, direction) => { lastState = state; leaveDirection = direction; };
             RunFrames(1);
 
             goat.SetVelocityVector(-1024, 0);
             RunFrames(24);
-            Assert.Equal(RoomBoundsState.EnteredPartially, lastState);
+            Assert.Equal(RoomBoundsState.PartiallyLeavingRoom, lastState);
             Assert.Equal(Directions.Left, leaveDirection);
 
             RunFrames(10);
-            Assert.Equal(RoomBoundsState.EnteredFully, lastState);
+            Assert.Equal(RoomBoundsState.CompletelyLeftRoom, lastState);
         }
 
         [Fact]

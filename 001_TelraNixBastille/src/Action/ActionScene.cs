@@ -434,7 +434,7 @@ namespace TelraNix.Bastille.Action
 
         void _player_LeavingRoom(Body leavingBody, RoomBoundsState myState, Directions leaveDirection)
         {
-            if (myState == RoomBoundsState.EnteredFully)
+            if (myState == RoomBoundsState.CompletelyLeftRoom)
             {
                 _player.Destroy();
             }

@@ -132,7 +132,7 @@ namespace TelraNix.Bastille.Actors
 
         protected virtual void Body_LeavingRoom(Body leavingBody, RoomBoundsState myState, Directions leaveDirection)
         {
-            if (DestroyedOnLeavingRoom && myState == RoomBoundsState.EnteredFully)
+            if (DestroyedOnLeavingRoom && myState == RoomBoundsState.CompletelyLeftRoom)
                 Destroy();
         }
         

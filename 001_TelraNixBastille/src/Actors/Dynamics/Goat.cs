@@ -181,7 +181,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
                         spawnType = ScarabSpawnTypes.RocketUpward;
                     }
 
-                    ScarabLink.TrySummonMouse(this, 1, ZoomerTypes.Left, spawnType);
+                    ScarabLink.TrySummonMouse(this, 1, ZoomerTypes.CanWalkOnCeilings, spawnType);
                 }
             }
 

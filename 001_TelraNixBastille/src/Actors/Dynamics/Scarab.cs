@@ -18,7 +18,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 		{
 			SquishTolerancePixels = 8;
 
-			DynamicBody.ZoomerType = ZoomerTypes.Left;
+			DynamicBody.ZoomerType = ZoomerTypes.CanWalkOnCeilings;
 
 			Facing = Directions.Right;
 

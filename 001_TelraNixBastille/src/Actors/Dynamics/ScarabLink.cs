@@ -52,7 +52,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 						spawnType = ScarabSpawnTypes.RocketUpward;
 					
 					// ...well, then given the chance, summon the mouse.
-					TrySummonMouse(Player, 1, ZoomerTypes.Left, spawnType);
+					TrySummonMouse(Player, 1, ZoomerTypes.CanWalkOnCeilings, spawnType);
 				}
 			}
 		}
