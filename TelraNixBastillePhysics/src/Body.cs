@@ -240,9 +240,9 @@ namespace TelraNix.Bastille.Physics
             }
             protected set
             {
-                if (value < -7936 || value > 7936)
+                if (value < -Constants.GlobalMaxVelocity || value > Constants.GlobalMaxVelocity)
                 {
-                    value = ((value >= 0) ? 7936 : -7936);
+                    value = ((value >= 0) ? Constants.GlobalMaxVelocity : -Constants.GlobalMaxVelocity);
                 }
                 this._velocityX = value;
             }
@@ -255,9 +255,9 @@ namespace TelraNix.Bastille.Physics
             }
             protected set
             {
-                if (value < -7936 || value > 7936)
+                if (value < -Constants.GlobalMaxVelocity || value > Constants.GlobalMaxVelocity)
                 {
-                    value = ((value >= 0) ? 7936 : -7936);
+                    value = ((value >= 0) ? Constants.GlobalMaxVelocity : -Constants.GlobalMaxVelocity);
                 }
                 this._velocityY = value;
             }
@@ -333,9 +333,9 @@ namespace TelraNix.Bastille.Physics
 				direction = direction.Opposite();
 				newVelocity = -newVelocity;
 			}
-			if (newVelocity > 7936)
+			if (newVelocity > Constants.GlobalMaxVelocity)
 			{
-				newVelocity = 7936;
+				newVelocity = Constants.GlobalMaxVelocity;
 			}
 			switch (direction)
 			{
@@ -387,7 +387,7 @@ namespace TelraNix.Bastille.Physics
 		{
 			this.Accelerate(d, subPixelsPerFrame, this.MaxVelocity);
 		}
-        public int MaxVelocity = 1792;
+        public int MaxVelocity = Constants.TerminalVelocity;
 		public void Accelerate(Directions d, int subPixelsPerFrame, int max)
 		{
 			switch (d)

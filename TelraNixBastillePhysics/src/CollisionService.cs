@@ -25,7 +25,7 @@ namespace TelraNix.Bastille.Physics
             ScreenYMax = screenHeightPx;
 
             _screenSectorList = new List<ScreenSector>();
-            _screenSectorTable = ScreenSector.BuildScreenSectors(screenWidthPx / 24, screenHeightPx / 24, _screenSectorList);
+            _screenSectorTable = ScreenSector.BuildScreenSectors(screenWidthPx / ScreenSector.CollisionSectorSize, screenHeightPx / ScreenSector.CollisionSectorSize, _screenSectorList);
         }
 
         public void ReassignBodiesToProperSectors()
@@ -49,11 +49,11 @@ namespace TelraNix.Bastille.Physics
 
         private ScreenSector GetSectorForPosition(int screenX, int screenY)
         {
-            var sectorColumnIndex = screenX / 24;
+            var sectorColumnIndex = screenX / ScreenSector.CollisionSectorSize;
             if (sectorColumnIndex < 0) sectorColumnIndex = 0;
             else if (sectorColumnIndex >= _screenSectorTable[0].Length) sectorColumnIndex = _screenSectorTable[0].Length - 1;
 
-            var sectorRowIndex = screenY / 24;
+            var sectorRowIndex = screenY / ScreenSector.CollisionSectorSize;
             if (sectorRowIndex < 0) sectorRowIndex = 0;
             if (sectorRowIndex >= _screenSectorTable.Length) sectorRowIndex = _screenSectorTable.Length - 1;
 
@@ -406,18 +406,18 @@ namespace TelraNix.Bastille.Physics
             var center = exploder.KinematicObstructionRect.X + (exploder.KinematicObstructionRect.Width / 2);
             var middle = exploder.KinematicObstructionRect.Y + (exploder.KinematicObstructionRect.Height / 2);
 
-            var centerx = (center) * 8;
-            var centery = (middle) * 8;
+            var centerx = center * Constants.KinematicObstructionGridSize;
+            var centery = middle * Constants.KinematicObstructionGridSize;
 
             shockwave.WarpTo(centerx, centery);
             SetProperSectorFor(shockwave);
-            shockwave.TryMove(Directions.Right, 384);
+            shockwave.TryMove(Directions.Right, Constants.ShockwaveVelocity);
             shockwave.WarpTo(centerx, centery);
-            shockwave.TryMove(Directions.Up, 384);
+            shockwave.TryMove(Directions.Up, Constants.ShockwaveVelocity);
             shockwave.WarpTo(centerx, centery);
-            shockwave.TryMove(Directions.Left, 384);
+            shockwave.TryMove(Directions.Left, Constants.ShockwaveVelocity);
             shockwave.WarpTo(centerx, centery);
-            shockwave.TryMove(Directions.Down, 384);
+            shockwave.TryMove(Directions.Down, Constants.ShockwaveVelocity);
 
             shockwave.Destroy();
         }
@@ -822,7 +822,7 @@ namespace TelraNix.Bastille.Physics
             public Shockwave()
                 : base(false, true, ClippingModes.ClipsKinematicsOnly)
             {
-                ForceCompass.SetAllForces(500);
+                ForceCompass.SetAllForces(Constants.ShockwavePushForce);
                 Name = "Shockwave";
             }
         }

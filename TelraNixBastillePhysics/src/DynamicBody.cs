@@ -254,7 +254,7 @@ namespace TelraNix.Bastille.Physics
             if (!AffectedByGravity) 
                 return;
 
-            Accelerate(GravityDirection, 32);
+            Accelerate(GravityDirection, Constants.GravitySubPixelsPerFrameSquared);
         }
 
         public override void Update()

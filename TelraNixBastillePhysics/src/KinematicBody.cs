@@ -74,7 +74,7 @@ namespace TelraNix.Bastille.Physics
 
         public bool RoundedEdges = false;
         public bool CarriesOtherKinematicsOnMove = true;
-        public float SurfaceFriction = 0.75f;
+        public float SurfaceFriction = Constants.SurfaceFrictionGeneric;
         public Point ActorOffsetFromKinematicOrigin = new Point(0, 0);
 
         #region Backing Fields
@@ -455,7 +455,7 @@ namespace TelraNix.Bastille.Physics
                 _accelerationX = acceleration;
                 VelocityX = velocity;
                 _xGridPosition = newCoordinate;
-                _xTargetPixels = _xGridPosition * 8 - ActorOffsetFromKinematicOrigin.X;
+                _xTargetPixels = _xGridPosition * Constants.KinematicObstructionGridSize - ActorOffsetFromKinematicOrigin.X;
                 moveDirection = velocity >= 0 ? Directions.Right : Directions.Left;
                 ReachedTargetX = false;
             }
@@ -467,7 +467,7 @@ namespace TelraNix.Bastille.Physics
 
                 VelocityY = velocity;
                 _yGridPosition = newCoordinate;
-                _yTargetPixels = _yGridPosition * 8 - ActorOffsetFromKinematicOrigin.Y;
+                _yTargetPixels = _yGridPosition * Constants.KinematicObstructionGridSize - ActorOffsetFromKinematicOrigin.Y;
                 moveDirection = velocity >= 0 ? Directions.Down : Directions.Up;
                 ReachedTargetY = false;
             }
@@ -485,11 +485,11 @@ namespace TelraNix.Bastille.Physics
             Halt(MovementAxis.Horizontal);
             Halt(MovementAxis.Vertical);
 
-            _xGridPosition = (x / 8);
-            _yGridPosition = (y / 8);
+            _xGridPosition = x / Constants.KinematicObstructionGridSize;
+            _yGridPosition = y / Constants.KinematicObstructionGridSize;
 
-            _xTargetPixels = _xGridPosition * 8 - ActorOffsetFromKinematicOrigin.X;
-            _yTargetPixels = _yGridPosition * 8 - ActorOffsetFromKinematicOrigin.Y;
+            _xTargetPixels = _xGridPosition * Constants.KinematicObstructionGridSize - ActorOffsetFromKinematicOrigin.X;
+            _yTargetPixels = _yGridPosition * Constants.KinematicObstructionGridSize - ActorOffsetFromKinematicOrigin.Y;
 
             CacheKinematicObstructionRect();
             KinematicObstructionRectPrev = KinematicObstructionRect;
@@ -568,14 +568,13 @@ namespace TelraNix.Bastille.Physics
                 else
                 {
                     SupportingBody = null;
-                    int gravityForceOrPermissiveForceIfZero = 32;
                     if (_gravityAccumulator < 0 && _gravityAccumulator > -256)
                         _gravityAccumulator = -320;
 
                     if (_gravityAccumulator >= 0)
-                        canPushItself = TryMove(Directions.Down, _gravityAccumulator, gravityForceOrPermissiveForceIfZero, ForceCompass[Directions.Down]);
+                        canPushItself = TryMove(Directions.Down, _gravityAccumulator, Constants.GravitySubPixelsPerFrameSquared, ForceCompass[Directions.Down]);
                     else
-                        canPushItself = TryMove(Directions.Up, -_gravityAccumulator, gravityForceOrPermissiveForceIfZero, ForceCompass[Directions.Up]);
+                        canPushItself = TryMove(Directions.Up, -_gravityAccumulator, Constants.GravitySubPixelsPerFrameSquared, ForceCompass[Directions.Up]);
 
                     if (!canPushItself)
                         _gravityAccumulator = 0;
