@@ -227,7 +227,7 @@ namespace TelraNix.Bastille.Physics
 		{
 			get
 			{
-				return new Vector2((float)(this.VelocityX - this._velocityLastFrameX), (float)(this.VelocityY - this._velocityLastFrameY));
+				return new Vector2(this.VelocityX - this._velocityLastFrameX, this.VelocityY - this._velocityLastFrameY);
 			}
 		}
         protected int _velocityX;
@@ -289,7 +289,7 @@ namespace TelraNix.Bastille.Physics
 				this._ySubPixelsToNudgeThisFrame = 0;
 			}
 			this.CacheDynamicObstructionRect();
-            this.MovementSinceLastFrame = new Vector2((float)(this.XScreenPixels - this._prevScreenX), (float)(this.YScreenPixels - this._prevScreenY));
+            this.MovementSinceLastFrame = new Vector2(this.XScreenPixels - this._prevScreenX, this.YScreenPixels - this._prevScreenY);
 		}
 		public void SetVelocityVector(int xSubpixelsPerFrame, int ySubpixelsPerFrame)
 		{
@@ -417,10 +417,10 @@ namespace TelraNix.Bastille.Physics
 			}
 			if (axis == MovementAxis.Horizontal)
 			{
-				this.VelocityX = (int)(frc * (float)this.VelocityX);
+				this.VelocityX = (int)(frc * this.VelocityX);
 				return;
 			}
-			this.VelocityY = (int)(frc * (float)this.VelocityY);
+			this.VelocityY = (int)(frc * this.VelocityY);
 		}
 		public void ClipVelocityToMax(MovementAxis axis, int maximum)
 		{
@@ -493,30 +493,30 @@ namespace TelraNix.Bastille.Physics
 		}
 		public bool IsStandingOn(KinematicBody possibleFloor)
 		{
-			Rectangle dynamicObstructionRect = this.DynamicObstructionRect;
-			Rectangle dynamicObstructionRect2 = possibleFloor.DynamicObstructionRect;
+			Rectangle myRect = this.DynamicObstructionRect;
+			Rectangle floorRect = possibleFloor.DynamicObstructionRect;
 			switch (this.FeetDirection)
 			{
 			case Directions.Down:
-				if (dynamicObstructionRect.Left < dynamicObstructionRect2.Right && dynamicObstructionRect.Right > dynamicObstructionRect2.Left && dynamicObstructionRect.Bottom == dynamicObstructionRect2.Top)
+				if (myRect.Left < floorRect.Right && myRect.Right > floorRect.Left && myRect.Bottom == floorRect.Top)
 				{
 					return true;
 				}
 				break;
 			case Directions.Right:
-				if (dynamicObstructionRect.Top < dynamicObstructionRect2.Bottom && dynamicObstructionRect.Bottom > dynamicObstructionRect2.Top && dynamicObstructionRect.Right == dynamicObstructionRect2.Left)
+				if (myRect.Top < floorRect.Bottom && myRect.Bottom > floorRect.Top && myRect.Right == floorRect.Left)
 				{
 					return true;
 				}
 				break;
 			case Directions.Up:
-				if (dynamicObstructionRect.Left < dynamicObstructionRect2.Right && dynamicObstructionRect.Right > dynamicObstructionRect2.Left && dynamicObstructionRect.Top == dynamicObstructionRect2.Bottom)
+				if (myRect.Left < floorRect.Right && myRect.Right > floorRect.Left && myRect.Top == floorRect.Bottom)
 				{
 					return true;
 				}
 				break;
 			case Directions.Left:
-				if (dynamicObstructionRect.Top < dynamicObstructionRect2.Bottom && dynamicObstructionRect.Bottom > dynamicObstructionRect2.Top && dynamicObstructionRect.Left == dynamicObstructionRect2.Right)
+				if (myRect.Top < floorRect.Bottom && myRect.Bottom > floorRect.Top && myRect.Left == floorRect.Right)
 				{
 					return true;
 				}
@@ -550,8 +550,7 @@ namespace TelraNix.Bastille.Physics
 			{
 				return BodySupportStates.Unsupported;
 			}
-			bool flag = this.IsStandingOn(possibleFloor);
-			if (flag)
+			if (this.IsStandingOn(possibleFloor))
 			{
 				if (possibleFloor.IsSupported)
 				{
@@ -568,25 +567,25 @@ namespace TelraNix.Bastille.Physics
 		}
 		public static Directions GetClippingEdgeByRelativeMovement(Body movingBody, Body checkBody, MovementAxis axis)
 		{
-			Vector2 vector = movingBody.MovementSinceLastFrame - checkBody.MovementSinceLastFrame;
+			Vector2 relativeMovement = movingBody.MovementSinceLastFrame - checkBody.MovementSinceLastFrame;
 			if (axis == MovementAxis.Horizontal)
 			{
-				if (vector.X < 0f)
+				if (relativeMovement.X < 0f)
 				{
 					return Directions.Left;
 				}
-				if (vector.X > 0f)
+				if (relativeMovement.X > 0f)
 				{
 					return Directions.Right;
 				}
 			}
 			else
 			{
-				if (vector.Y > 0f)
+				if (relativeMovement.Y > 0f)
 				{
 					return Directions.Down;
 				}
-				if (vector.Y < 0f)
+				if (relativeMovement.Y < 0f)
 				{
 					return Directions.Up;
 				}
@@ -595,10 +594,10 @@ namespace TelraNix.Bastille.Physics
 		}
 		public static Directions GetOrientationWith(Body body1, Body body2, out int delta, MovementAxis axis)
 		{
-			Rectangle rectangle = Rectangle.Intersect(body1.DynamicObstructionRect, body2.DynamicObstructionRect);
-			if (rectangle.Height < rectangle.Width)
+			Rectangle overlap = Rectangle.Intersect(body1.DynamicObstructionRect, body2.DynamicObstructionRect);
+			if (overlap.Height < overlap.Width)
 			{
-				delta = rectangle.Height;
+				delta = overlap.Height;
 				if (body1.YScreenPixels > body2.YScreenPixels)
 				{
 					return Directions.Up;
@@ -607,7 +606,7 @@ namespace TelraNix.Bastille.Physics
 			}
 			else
 			{
-				delta = rectangle.Width;
+				delta = overlap.Width;
 				if (body1.XScreenPixels > body2.XScreenPixels)
 				{
 					return Directions.Left;
@@ -617,14 +616,14 @@ namespace TelraNix.Bastille.Physics
 		}
 		public void CheckWithinRoomBounds(MovementAxis axis, int max)
 		{
-			Directions directions = Directions.None;
+			Directions leaveDirection = Directions.None;
 			RoomBoundsState roomBoundsState = RoomBoundsState.WithinRoom;
 			Rectangle dynamicObstructionRect = this.DynamicObstructionRect;
 			if (axis == MovementAxis.Horizontal)
 			{
 				if (dynamicObstructionRect.Left < 0)
 				{
-					directions = Directions.Left;
+					leaveDirection = Directions.Left;
 					if (dynamicObstructionRect.Right <= 0)
 					{
 						roomBoundsState = RoomBoundsState.CompletelyLeftRoom;
@@ -636,7 +635,7 @@ namespace TelraNix.Bastille.Physics
 				}
 				else if (dynamicObstructionRect.Right >= max)
 				{
-					directions = Directions.Right;
+					leaveDirection = Directions.Right;
 					if (dynamicObstructionRect.Left >= max)
 					{
 						roomBoundsState = RoomBoundsState.CompletelyLeftRoom;
@@ -649,7 +648,7 @@ namespace TelraNix.Bastille.Physics
 			}
 			else if (dynamicObstructionRect.Bottom >= max)
 			{
-				directions = Directions.Down;
+				leaveDirection = Directions.Down;
 				if (dynamicObstructionRect.Top >= max)
 				{
 					roomBoundsState = RoomBoundsState.CompletelyLeftRoom;
@@ -663,7 +662,7 @@ namespace TelraNix.Bastille.Physics
 			{
 				if (dynamicObstructionRect.Top < 0)
 				{
-					directions = Directions.Up;
+					leaveDirection = Directions.Up;
 					if (dynamicObstructionRect.Bottom <= 0)
 					{
 						roomBoundsState = RoomBoundsState.CompletelyLeftRoom;
@@ -676,7 +675,7 @@ namespace TelraNix.Bastille.Physics
 			}
 			if (roomBoundsState != RoomBoundsState.WithinRoom && this.LeavingRoom != null)
 			{
-				this.LeavingRoom(this, roomBoundsState, directions);
+				this.LeavingRoom(this, roomBoundsState, leaveDirection);
 			}
 		}
 		public override string ToString()

@@ -150,9 +150,9 @@ namespace TelraNix.Bastille.Physics
                     {
                         _recursionControlWatchdogCounter++;
 
-                        var pushableKinematic = GetBlockingKinematic(potentialWall, d, force - 1, velocity,
+                        var blockingBody = GetBlockingKinematic(potentialWall, d, force - 1, velocity,
                             pushableKinematicsList);
-                        if (pushableKinematic != null) return potentialWall;
+                        if (blockingBody != null) return potentialWall;
                     }
                 }
             }
@@ -360,13 +360,8 @@ namespace TelraNix.Bastille.Physics
                             {
                                 // If the other body is kinematic, let the dynamic 
                                 // clip to its edge
-                                var otherKinematic = otherBody as KinematicBody;
-                                if (otherKinematic != null)
-                                {
-                                    var collisionResolved = ResolveClipping(body, otherKinematic, MovementAxis.Horizontal);
-                                    if (collisionResolved)
-                                        return;
-                                }
+                                if (ResolveClipping(body, kinematic, MovementAxis.Horizontal))
+                                    return;
                             }
                         }
                     }
@@ -384,13 +379,8 @@ namespace TelraNix.Bastille.Physics
 
                             if (Body.CollidesWithDynamic(body, otherBody))
                             {
-                                var otherKinematic = otherBody as KinematicBody;
-                                if (otherKinematic != null)
-                                {
-                                    var collisionResolved = ResolveClipping(body, otherKinematic, MovementAxis.Vertical);
-                                    if (collisionResolved)
-                                        return;
-                                }
+                                if (ResolveClipping(body, kinematic, MovementAxis.Vertical))
+                                    return;
                             }
                         }
                     }
@@ -424,9 +414,6 @@ namespace TelraNix.Bastille.Physics
 
         public void PushBodiesRestingOnMe(KinematicBody body, Directions d, int velocity, int acceleration, bool alsoPushDynamics)
         {
-            // We need to treat our center of gravity unless we are rooted as if it was one pixel higher
-            var cached = body.GetSupportedStatus(body.SupportingBody);
-
             if (body.AffectedByGravity && !body.IsSupported)
             {
                 // Support bodies flying through the air need to support
@@ -556,15 +543,14 @@ namespace TelraNix.Bastille.Physics
             foreach (var body in _bodiesToAdd)
             {
                 body.CollisionProvider = this;
-                if ((body as KinematicBody != null) &&
-                    ((body as KinematicBody)).CarriesOtherKinematicsOnMove)
+                if (body is KinematicBody kinematicBody && kinematicBody.CarriesOtherKinematicsOnMove)
                 {
-                    (body as KinematicBody).GridPositionChanged += kinematicBody_GridPositionChanged;
+                    kinematicBody.GridPositionChanged += kinematicBody_GridPositionChanged;
                 }
 
-                if ((body as DynamicBody != null))
+                if (body is DynamicBody dynamicBody)
                 {
-                    (body as DynamicBody).AfterClip += DynamicBody_AfterClip;
+                    dynamicBody.AfterClip += DynamicBody_AfterClip;
                 }
 
                 _allBodies.Add(body);
@@ -669,7 +655,7 @@ namespace TelraNix.Bastille.Physics
                     if (!wall.Clipper.ClipsDynamics) continue;
                     if (dynamicBody.IsWallZoomer && dynamicBody.SupportingBody == wall) continue;
 
-                    var wallRect = dynamicBody.DynamicObstructionRect;
+                    var bodyRect = dynamicBody.DynamicObstructionRect;
                     var pieceRect = wall.DynamicObstructionRect;
 
                     // Figure out how much the two bodies moved in relation to each other and determine 
@@ -681,30 +667,30 @@ namespace TelraNix.Bastille.Physics
                     if (axis == MovementAxis.Vertical)
                     {
                         // Check each side of the wall for partial intersections
-                        if ((wallRect.Left < pieceRect.Right) && (wallRect.Right > pieceRect.Left))
+                        if ((bodyRect.Left < pieceRect.Right) && (bodyRect.Right > pieceRect.Left))
                         {
-                            if ((wallRect.Bottom > pieceRect.Top) && (wallRect.Bottom < pieceRect.Bottom))
+                            if ((bodyRect.Bottom > pieceRect.Top) && (bodyRect.Bottom < pieceRect.Bottom))
                             {
                                 intersects = true;
                                 if (relativeMovement.X < 0) // body is moving left; no clip with right of piece
                                 {
-                                    if ((wallRect.Left - relativeMovement.X) < pieceRect.Right)
+                                    if ((bodyRect.Left - relativeMovement.X) < pieceRect.Right)
                                         clippingEdge = Directions.Down;
                                 }
-                                else if ((wallRect.Right + relativeMovement.X) > pieceRect.Left)
+                                else if ((bodyRect.Right + relativeMovement.X) > pieceRect.Left)
                                 {
                                     clippingEdge = Directions.Down;
                                 }
                             }
-                            else if ((wallRect.Top < pieceRect.Bottom) && (wallRect.Top > pieceRect.Top))
+                            else if ((bodyRect.Top < pieceRect.Bottom) && (bodyRect.Top > pieceRect.Top))
                             {
                                 intersects = true;
                                 if (relativeMovement.X < 0) // body is moving left; no clip with right of piece
                                 {
-                                    if ((wallRect.Left - relativeMovement.X) < pieceRect.Right)
+                                    if ((bodyRect.Left - relativeMovement.X) < pieceRect.Right)
                                         clippingEdge = Directions.Up;
                                 }
-                                else if ((wallRect.Right + relativeMovement.X) > pieceRect.Left)
+                                else if ((bodyRect.Right + relativeMovement.X) > pieceRect.Left)
                                 {
                                     clippingEdge = Directions.Up;
                                 }
@@ -713,14 +699,14 @@ namespace TelraNix.Bastille.Physics
                     }
                     else
                     {
-                        if ((wallRect.Top < pieceRect.Bottom) && (wallRect.Bottom > pieceRect.Top))
+                        if ((bodyRect.Top < pieceRect.Bottom) && (bodyRect.Bottom > pieceRect.Top))
                         {
-                            if ((wallRect.Right > pieceRect.Left) && (wallRect.Right < pieceRect.Right))
+                            if ((bodyRect.Right > pieceRect.Left) && (bodyRect.Right < pieceRect.Right))
                             {
                                 intersects = true;
                                 clippingEdge = Directions.Right;
                             }
-                            else if ((wallRect.Left < pieceRect.Right) && (wallRect.Left > pieceRect.Left))
+                            else if ((bodyRect.Left < pieceRect.Right) && (bodyRect.Left > pieceRect.Left))
                             {
                                 intersects = true;
                                 clippingEdge = Directions.Left;
@@ -776,8 +762,7 @@ namespace TelraNix.Bastille.Physics
              * side of the wall if you apply force in either way (since the wall is never
              * clipped or checked in this situation).
              */
-            int force;
-            var orientation = Body.GetOrientationWith(dynamicBody, kinematicBody, out force, axis);
+            var orientation = Body.GetOrientationWith(dynamicBody, kinematicBody, out _, axis);
 
             var clippingEdge = Body.GetClippingEdgeByRelativeMovement(dynamicBody, kinematicBody, axis);
 

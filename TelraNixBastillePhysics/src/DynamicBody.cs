@@ -196,9 +196,7 @@ namespace TelraNix.Bastille.Physics
                 }
                 else
                 {
-                    var intersects = IsStandingOn(SupportingBody);
-
-                    if (!intersects)
+                    if (!IsStandingOn(SupportingBody))
                     {
                         SupportingBody = null;
                     }
