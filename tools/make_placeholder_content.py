@@ -16,7 +16,7 @@ import subprocess
 import tempfile
 import wave
 
-CONTENT = os.path.join("001_TelraNixBastille", "Content")
+CONTENT = os.path.join("TelraNixBastille", "Content")
 
 # name -> (width, height)
 TEXTURES = {
