@@ -87,7 +87,7 @@ namespace TelraNix.Bastille
         }
         #endregion
 		
-		public static Rectangle FullScreenRect = new Rectangle(0, 0, 368, 224);
+		public static Rectangle FullScreenRect = new Rectangle(0, 0, Constants.RoomWidthInPixels, Constants.RoomHeightInPixels);
 
 		public static User User { get; private set; }
 

@@ -149,7 +149,7 @@ namespace TelraNix.Bastille
               _mainMenuViewer.CursorStyle = CursorStyles.SpinningSoul;
               _mainMenuViewer.CursorMoved += new EventHandler(MenuViewer_CursorMoved);
 
-            _fader.SetDimensions(new Rectangle(0, 0, 23, 14));
+            _fader.SetDimensions(new Rectangle(0, 0, Constants.RoomWidthInTiles, Constants.RoomHeightInTiles));
             base.AddChildControl(_fader);
 
             _settingsMenu = new SettingsMenu.SettingsMenuControl();

@@ -82,14 +82,14 @@ namespace TelraNix.Bastille.Action
             AudioService = (ISoundEffectsService)Game.Services.GetService(typeof(ISoundEffectsService));
             StoryTextViewer = new StoryTextViewer();
             AddChildControl(StoryTextViewer);
-            RoomInstance = new RoomInstance(Game, 23,
-                14);
+            RoomInstance = new RoomInstance(Game, Constants.RoomWidthInTiles,
+                Constants.RoomHeightInTiles);
             RoomInstance.PlayerEnteredDoor += new DoorEventHandler(CurrentRoom_TryEnterDoor);
             RoomInstance.CurrentStoryTextViewer = StoryTextViewer;
             AddChildControl(RoomInstance);
             ActionOverlay = new ActionOverlayText();
             AddChildControl(ActionOverlay);
-            _scatterFader = new ScatterFader(23, 14);
+            _scatterFader = new ScatterFader(Constants.RoomWidthInTiles, Constants.RoomHeightInTiles);
             _scatterFader.Layer = SpriteLayers.ActionFader;
             _scatterFader.FadeOutComplete += new EventHandler(_scatterFader_FadeOutComplete);
             _scatterFader.FadeInComplete += new EventHandler(_scatterFader_FadeInComplete);
@@ -97,7 +97,7 @@ namespace TelraNix.Bastille.Action
             _fader = new TelraNix.Bastille.Controls.Fader();
             _fader.Layer = SpriteLayers.ActionFader;
             _fader.FadeOutComplete += new EventHandler(_fader_FadeOutComplete);
-            _fader.SetArea(0, 0, 368, 224);
+            _fader.SetArea(0, 0, Constants.RoomWidthInPixels, Constants.RoomHeightInPixels);
             AddChildControl(_fader);
         }
 
@@ -224,7 +224,7 @@ namespace TelraNix.Bastille.Action
         void _scatterFader_FadeOutComplete(object sender, EventArgs e)
         {
             _state = ActionSceneStates.CheckForRegionMovement;
-            _waitOnBlackTimer = 45;
+            _waitOnBlackTimer = Constants.WaitOnBlackTimeBetweenRooms;
         }
 
         public bool ConfirmOverwriteFile(string filename)
@@ -298,7 +298,7 @@ namespace TelraNix.Bastille.Action
                     "You are imprisoned, Goat, for the crime of hat theft. Now dwell here with the " +
                     "others for all eternity!" :
                     StoryStrings.IntroImprisoned;
-                _fullscreenStoryViewer.ShowIntroText(introString, 180, 300, world.GetFirstSongPlayed());
+                _fullscreenStoryViewer.ShowIntroText(introString, Constants.IntroTextFadeTime, 300, world.GetFirstSongPlayed());
                 _fullscreenStoryViewer.Focus();
             }
             else
@@ -336,7 +336,7 @@ namespace TelraNix.Bastille.Action
         {
             BastilleGame.Instance.RoomViewSize = RoomViewSizes.Full;
             BastilleGame.Screen.SetDimensions(
-                23, 14, false);
+                Constants.RoomWidthInTiles, Constants.RoomHeightInTiles, false);
             _nextLocation.RoomPosition = WorldLocation.EmptyPoint;
             _nextLocation.RegionPosition = regionPosition;
             SetRegionDef(regionDef);
@@ -613,7 +613,7 @@ namespace TelraNix.Bastille.Action
                             _currentLocation.RegionPosition = -1; ;
                             if (_currentLocation.RegionType != RegionTypes.None)
                             {
-                                _fader.FadeOut(30);
+                                _fader.FadeOut(Constants.RegionFadeOutTime);
                                 _state = ActionSceneStates.FadingCurrentRegionOut;
                             }
                             else
@@ -638,7 +638,7 @@ namespace TelraNix.Bastille.Action
                     if (--_waitOnBlackTimer < 0)
                     {
                         _state = ActionSceneStates.CheckForRoomMovement;
-                        _fader.FadeIn(20);
+                        _fader.FadeIn(Constants.RoomFadeInTime);
                     }
                     break;
                 case ActionSceneStates.ExitingCurrentRoom:
@@ -721,7 +721,7 @@ namespace TelraNix.Bastille.Action
                 case ActionSceneStates.Action:
                     if (_player == null || _player.IsExpired)
                     {
-                        _playerDeadDelayTimer = 60;
+                        _playerDeadDelayTimer = Constants.PlayerRespawnTime;
                         _state = ActionSceneStates.PlayerDead;
                         ActionOverlay.DeathNotification();
                         Sounds.Play(SoundEffects.PlayerDie);
@@ -772,7 +772,7 @@ namespace TelraNix.Bastille.Action
                     StoryTextViewer.Enabled = false;
                     StoryTextViewer.Visible = false;
                     RoomInstance.Enabled = false;
-                    _fader.FadeOut(30);
+                    _fader.FadeOut(Constants.QuitGameFadeTime);
                     break;
                 case ActionSceneStates.Quitting:
                     break;
@@ -817,7 +817,7 @@ namespace TelraNix.Bastille.Action
                 {
                     if (_currentLocation.RegionType != _nextLocation.RegionType)
                     {
-                        _fader.FadeOut(30);
+                        _fader.FadeOut(Constants.RegionFadeOutTime);
                     }
                     else if (_currentLocation.RegionPosition != _nextLocation.RegionPosition)
                     {

@@ -64,8 +64,8 @@ namespace TelraNix.Bastille.Action
                                                                                             {Buttons.RightStick,(char)155},
                                                                                         };
 
-        private static readonly Rectangle TopHalfScreenRect = new Rectangle(0, 0, 368, 112);
-        private static readonly Rectangle BottomHalfScreenRect = new Rectangle(0, 112, 368, 112);
+        private static readonly Rectangle TopHalfScreenRect = new Rectangle(0, 0, Constants.RoomWidthInPixels, Constants.RoomHeightInPixels / 2);
+        private static readonly Rectangle BottomHalfScreenRect = new Rectangle(0, Constants.RoomHeightInPixels / 2, Constants.RoomWidthInPixels, Constants.RoomHeightInPixels / 2);
 
         #endregion Fields 
 

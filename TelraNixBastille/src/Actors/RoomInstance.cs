@@ -57,7 +57,7 @@ namespace TelraNix.Bastille.Actors
                 as ISoundEffectsService;
 
             CollisionProvider = new CollisionService(screenWidthInTiles * 16, screenHeightInTiles * 16);
-            PowerPlant = new PowerPlant(7);
+            PowerPlant = new PowerPlant(Constants.GroupIDMax);
             RailSystem = new RailSystem();
 
             Width = screenWidthInTiles * 16;

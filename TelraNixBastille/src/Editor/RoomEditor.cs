@@ -17,7 +17,7 @@ namespace TelraNix.Bastille.Editor
         public Color BackgroundColor;
 
         private readonly CheatSheet _cheatSheet = new CheatSheet();
-        private readonly Point ThingSelectorPosition = new Point(0, 224);
+        private readonly Point ThingSelectorPosition = new Point(0, Constants.RoomHeightInPixels);
         private List<Actor> _actorsRepresentingRoom = new List<Actor>();
         private RoomLayers _currentLayer;
         private Sprite _startPositionSprite;
@@ -67,8 +67,8 @@ namespace TelraNix.Bastille.Editor
             Cursor.YMax = 13;
             Cursor.Moved += _cursor_Moved;
             AddChildControl(Cursor);
-            Width = 368;
-            Height = 224;
+            Width = Constants.RoomWidthInPixels;
+            Height = Constants.RoomHeightInPixels;
             Focused += RoomEditor_Focused;
             base.Initialize();
 

@@ -259,7 +259,7 @@ namespace TelraNix.Bastille.Editor
             Directions ac = MyController.AltCursor.InputNewX;
             if (ac == Directions.Right)
             {
-               if (++_thingTemplate.GroupID > 7)
+               if (++_thingTemplate.GroupID > Constants.GroupIDMax)
                   _thingTemplate.GroupID = 0;
 
                inputNeedsRefresh = true;
@@ -267,7 +267,7 @@ namespace TelraNix.Bastille.Editor
             else if (ac == Directions.Left)
             {
                if (--_thingTemplate.GroupID < 0)
-                  _thingTemplate.GroupID = 7;
+                  _thingTemplate.GroupID = Constants.GroupIDMax;
 
                inputNeedsRefresh = true;
             }

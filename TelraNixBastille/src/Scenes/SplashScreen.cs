@@ -31,7 +31,7 @@ namespace TelraNix.Bastille.Scenes
             _fader.FadeInComplete += (sender, eventArgs) => 
             {
                 SoundEffects.TelraNixLogo.Play();
-                _showLogoTimer = 120;
+                _showLogoTimer = Constants.SplashScreenTime;
                 _screenShown = true;
             };
             _fader.FadeOutComplete += (sender, eventArgs) =>

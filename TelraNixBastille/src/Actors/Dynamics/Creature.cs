@@ -19,12 +19,12 @@ namespace TelraNix.Bastille.Actors.Dynamics
         protected Dictionary<CreaturePoses, Sprite> AnimationTable = new Dictionary<CreaturePoses, Sprite>();
 
         // Movement
-        protected int WalkVelocityMax = 256;
+        protected int WalkVelocityMax = Constants.DefaultCreatureWalkVelocityMax;
 
-        protected int WalkAcceleration = 48;
-        protected int AirControlAcceleration = 16;
+        protected int WalkAcceleration = Constants.DefaultCreatureWalkAcceleration;
+        protected int AirControlAcceleration = Constants.DefaultCreatureAirControlAcceleration;
 
-        protected int JumpVelocity = 768;
+        protected int JumpVelocity = Constants.DefaultCreatureJumpVelocity;
 
         public Directions Facing { get; set; }
         private int _walkingTimer;
@@ -32,7 +32,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
         public CreaturePoses Pose { get; protected set; }
 
         protected int _attackTimer;
-        protected int AttackDelay = 45;
+        protected int AttackDelay = Constants.DefaultCreatureAttackDelay;
 
         private int _intersectingDeathTimer;
         private bool _intersectingThisFrame;
@@ -141,13 +141,13 @@ namespace TelraNix.Bastille.Actors.Dynamics
             else
             {
 
-                if (_intersectingDeathTimer != 4 && _lastNonIntersectingPosition != Point.Zero)
+                if (_intersectingDeathTimer != Constants.IntersectingDeathTime && _lastNonIntersectingPosition != Point.Zero)
                 {
-                    var key = _intersectingDeathTimer + 8;
+                    var tolerance = _intersectingDeathTimer + Constants.SquishToleranceDistance;
                     
                     var xDifference = Math.Abs(DynamicBody.PositionPixel.X - _lastNonIntersectingPosition.X);
                     var yDifference = Math.Abs(DynamicBody.PositionPixel.Y - _lastNonIntersectingPosition.Y);
-                    if (xDifference > key || yDifference > key)
+                    if (xDifference > tolerance || yDifference > tolerance)
                     {
                         Body.WarpTo(_lastNonIntersectingPosition.X, _lastNonIntersectingPosition.Y);
                         Destroy();
@@ -155,7 +155,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
                     }
                 }
 
-                _intersectingDeathTimer = 4;
+                _intersectingDeathTimer = Constants.IntersectingDeathTime;
                 _lastNonIntersectingPosition = Body.PositionPixel;
                 DynamicBody.IsUsingOrientationCollisionMode = false;
             }

@@ -13,7 +13,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
         {
             _jumpButtonReleased = true;
             DestroyedOnLeavingRoom = false;
-            SquishTolerancePixels = 8;
+            SquishTolerancePixels = Bastille.Constants.SquishToleranceDistance;
             Body.Name = "Player";
 
             Faction = CreatureFactions.Heroes;
@@ -70,7 +70,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 				{
 					dashHittingKinematicActor.OnBash(this, this.Facing);
 					this.DynamicBody.ApplyFriction(MovementAxis.Horizontal, 0.5f);
-					this.MyController.Rumble(8, 0.5f);
+					this.MyController.Rumble(Bastille.Constants.HeadBashRumbleTime, Bastille.Constants.HeadBashRumbleStrength);
 				}
 			}
         }
@@ -238,7 +238,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 
         private void EndTeleport()
         {
-            Stun(5);
+            Stun(Bastille.Constants.PostTeleportStunTime);
 
             Pose = CreaturePoses.Falling;
             Body.AffectedByGravity = true;
@@ -257,7 +257,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
             if (DynamicBody.IsSupported)
             {
                 //reset the jump timers
-                _fallJumpForgivenessTimer = 8;
+                _fallJumpForgivenessTimer = Bastille.Constants.FallJumpForgivenessTime;
                 _headBumpVelocity = 0;
 
                 if (Pose != CreaturePoses.Jumping)

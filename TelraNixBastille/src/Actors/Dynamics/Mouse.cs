@@ -29,7 +29,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
             _sleepingWithHatSprite = GraphicsProvider.CreateCreatureSprite(new TileIndex(9, 5));
             AnimationTable[CreaturePoses.Sleeping] = _sleepingSprite;
 
-            WalkVelocityMax = 256;
+            WalkVelocityMax = Bastille.Constants.ScarabWalkSpeed;
             WalkAcceleration = 16;
             Body.SetDimensions(3, 3);
             Body.Name = "Scarab";

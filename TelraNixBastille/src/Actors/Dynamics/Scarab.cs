@@ -16,7 +16,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 
 		protected Scarab()
 		{
-			SquishTolerancePixels = 8;
+			SquishTolerancePixels = Constants.SquishToleranceDistance;
 
 			DynamicBody.ZoomerType = ZoomerTypes.CanWalkOnCeilings;
 

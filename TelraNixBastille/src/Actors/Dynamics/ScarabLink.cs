@@ -139,7 +139,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 				case ScarabSpawnTypes.RocketUpward:
 					scarab.Facing = Player.Facing;
 					scarab.WarpToScreenPosition(summonerPoint.X, summonerPoint.Y + 1);
-					scarab.Body.SetVelocityVector(Player.Body.VelocityX, -1104);
+					scarab.Body.SetVelocityVector(Player.Body.VelocityX, -Constants.RocketScarabVelocity);
 					
 					SoundEffects.Boing.Play();
 					break;
@@ -184,9 +184,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 			Vector2 petVector = _scarabTargetPoint.ToVector2();
 			float distance = Vector2.Distance(myVector, petVector);
 
-			const float travelSpeed = 12.0f;
-
-			int travelFrames = (int)(distance / travelSpeed);
+			int travelFrames = (int)(distance / Constants.WarpSpeed);
 			if (travelFrames == 0)
 				travelFrames = 1;
 			

@@ -10,8 +10,8 @@ namespace TelraNix.Bastille.Actors.Gadgets
         static readonly int[] MoveSpeedVelocityTable = { 0, 32, 64, 128, 256, 512 };
         public readonly Directions MoveDirection;
         public readonly MoveSpeeds MoveSpeed;
-        protected int PushForceForward = 800;
-        protected int PushForceRear = 700;
+        protected int PushForceForward = Constants.PusherForceForward;
+        protected int PushForceRear = Constants.PusherForceRear;
 
         private bool _wasActivatedLastFrame;
         private int _activationDelayTimer;

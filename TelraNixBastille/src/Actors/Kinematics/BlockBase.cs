@@ -14,7 +14,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 		{
 			Inertia = new InertiaHelper();
 			Body.AffectedByGravity = true;
-			KinematicBody.ForceCompass.SetAllForces(200);
+			KinematicBody.ForceCompass.SetAllForces(Constants.BlockPushForce);
 			KinematicBody.Landed += KinematicBody_Landed;
 			KinematicBody.GridPositionChanged += KinematicBody_GridPositionChanged;
 		}
@@ -60,7 +60,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 			{
 				if (KinematicBody.VelocityY > 0)
 				{
-					KinematicBody.ForceCompass.SetAllForces(200);
+					KinematicBody.ForceCompass.SetAllForces(Constants.BlockPushForce);
 				}
 				KinematicBody.ForceCompass[Directions.Left] = 300;
 				KinematicBody.ForceCompass[Directions.Right] = 300;
@@ -93,7 +93,7 @@ namespace TelraNix.Bastille.Actors.Kinematics
 			}
 			if (Body.VelocityX == 0)
 			{
-				KinematicBody.ForceCompass.SetAllForces(200);
+				KinematicBody.ForceCompass.SetAllForces(Constants.BlockPushForce);
 			}
 			if (!KinematicBody.IsSupported && KinematicBody.VelocityY > 0)
 				_lastVelocityFromFalling = KinematicBody.VelocityY;
