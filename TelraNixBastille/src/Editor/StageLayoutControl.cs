@@ -126,21 +126,21 @@ namespace TelraNix.Bastille.Editor
          _roomSelectedCheatSheet = new CheatSheet();
          _roomSelectedCheatSheet.TitleText = MenuStrings.RoomSelected;
          {
-            var e = new CheatSheetElement(MenuStrings.RelocateRoom);
-            e.SetMappedAction(MyController.Cursor, false);
-            _roomSelectedCheatSheet.AddElement(e);
+            var csRelocateRoom = new CheatSheetElement(MenuStrings.RelocateRoom);
+            csRelocateRoom.SetMappedAction(MyController.Cursor, false);
+            _roomSelectedCheatSheet.AddElement(csRelocateRoom);
 
             var csCopyRoom = new CheatSheetElement(MenuStrings.DuplicateRoom);
             csCopyRoom.SetMappedAction(PlayerActions.EditCopy);
             _roomSelectedCheatSheet.AddElement(csCopyRoom);
 
-            var f = new CheatSheetElement(MenuStrings.DeleteRoom);
-            f.SetMappedAction(PlayerActions.Delete);
-            _roomSelectedCheatSheet.AddElement(f);
+            var csDeleteRoom = new CheatSheetElement(MenuStrings.DeleteRoom);
+            csDeleteRoom.SetMappedAction(PlayerActions.Delete);
+            _roomSelectedCheatSheet.AddElement(csDeleteRoom);
 
-            var g = new CheatSheetElement(MenuStrings.BackToStageLayout);
-            g.SetMappedAction(PlayerActions.EditSelectRoom);
-            _roomSelectedCheatSheet.AddElement(g);
+            var csBackToStageLayout = new CheatSheetElement(MenuStrings.BackToStageLayout);
+            csBackToStageLayout.SetMappedAction(PlayerActions.EditSelectRoom);
+            _roomSelectedCheatSheet.AddElement(csBackToStageLayout);
 
             base.Initialize();
          }

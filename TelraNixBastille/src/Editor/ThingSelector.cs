@@ -264,13 +264,13 @@ namespace TelraNix.Bastille.Editor
             if (this._spriteGrid != null)
             {
                 Sprite[,] sprites = this._spriteGrid;
-                int upperBound1 = sprites.GetLength(0);
-                int upperBound2 = sprites.GetLength(1);
-                for (int I = 0; I < upperBound1; I++)
+                int columnCount = sprites.GetLength(0);
+                int rowCount = sprites.GetLength(1);
+                for (int column = 0; column < columnCount; column++)
                 {
-                    for (int i2 = 0; i2 < upperBound2; i2++)
+                    for (int row = 0; row < rowCount; row++)
                     {
-                        Sprite thingVisual = sprites[I, i2];
+                        Sprite thingVisual = sprites[column, row];
                         if (thingVisual != null)
                         {
                             thingVisual.Draw();

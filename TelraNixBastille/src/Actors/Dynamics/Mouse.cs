@@ -107,8 +107,8 @@ namespace TelraNix.Bastille.Actors.Dynamics
 		{
 			get
 			{
-				int teleX = (int) Body.XScreenPixels;
-				int teleY = (int) Body.YScreenPixels;
+				int teleX = Body.XScreenPixels;
+				int teleY = Body.YScreenPixels;
 				switch (Body.FeetDirection)
 				{
 					case Directions.Down:

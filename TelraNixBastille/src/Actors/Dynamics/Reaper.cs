@@ -113,11 +113,9 @@ namespace TelraNix.Bastille.Actors.Dynamics
         {
                 SoundEffects.FireShot.Play();
                 Pose = CreaturePoses.Attacking;
-                var pos = new Point((int)Body.XScreenPixels, (int)Body.YScreenPixels);
-
-                var e = new Fireball(this, Facing);
-                e.WarpToScreenPosition(pos.X, pos.Y);
-                WorldService.AddActor(e);
+                var fireball = new Fireball(this, Facing);
+                fireball.WarpToScreenPosition(Body.XScreenPixels, Body.YScreenPixels);
+                WorldService.AddActor(fireball);
         }
         #endregion Shooting
 

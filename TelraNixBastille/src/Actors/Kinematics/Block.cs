@@ -50,15 +50,15 @@ namespace TelraNix.Bastille.Actors.Kinematics
             {
                 for (Directions direction = Directions.North; direction <= Directions.East; direction++)
                 {
-                    var t = new FireExplosion(this, direction);
-                    t.WarpToMyPosition(this);
-                    WorldService.AddActor(t);
+                    var fireExplosion = new FireExplosion(this, direction);
+                    fireExplosion.WarpToMyPosition(this);
+                    WorldService.AddActor(fireExplosion);
                 }
 
-                var e = new Particle(TntWheel.ExplosionIndex);
-                e.WarpToScreenPosition(this.Body.XScreenPixels, this.Body.YScreenPixels);
-                e.DoubleSize = true;
-                WorldService.AddActor(e);
+                var explosion = new Particle(TntWheel.ExplosionIndex);
+                explosion.WarpToScreenPosition(this.Body.XScreenPixels, this.Body.YScreenPixels);
+                explosion.DoubleSize = true;
+                WorldService.AddActor(explosion);
 
                 this.Body.CollisionProvider.Blast(this.KinematicBody);
 
