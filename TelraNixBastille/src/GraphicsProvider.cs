@@ -183,7 +183,7 @@ namespace TelraNix.Bastille
             }
         }
 
-        public Color GetBackgroundColorForeTileset(TileSets tileset)
+        public Color GetBackgroundColorForTileset(TileSets tileset)
         {
             Color color;
             return BackgroundColorTable.TryGetValue(tileset, out color) ? color : Color.Black;

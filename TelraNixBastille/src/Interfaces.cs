@@ -85,7 +85,7 @@ namespace TelraNix.Bastille
 		int GetStringWidthInPixels(string text, Fonts font);
     
 		int TileSetID { get; set; }
-		Color GetBackgroundColorForeTileset(TileSets tileset);
+		Color GetBackgroundColorForTileset(TileSets tileset);
 	}
 
 	public interface IKeyboardTextConsumer

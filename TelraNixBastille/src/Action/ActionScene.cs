@@ -319,7 +319,7 @@ namespace TelraNix.Bastille.Action
             }
             int tileSet = (int)region.TileSet;
             Songs song = (Songs)_currentRegionDef.SongID;
-            RoomInstance.BackgroundColor = GraphicsProvider.GetBackgroundColorForeTileset(region.TileSet);
+            RoomInstance.BackgroundColor = GraphicsProvider.GetBackgroundColorForTileset(region.TileSet);
             GraphicsProvider.TileSetID = tileSet;
             song.Play();
         }
@@ -666,7 +666,7 @@ namespace TelraNix.Bastille.Action
                         {
                             _state = ActionSceneStates.RoomLoadedWaitingOnBlack;
                             int roomNumber = _currentLocation.RegionPosition;
-                            if (!SuppessOverlayText)
+                            if (!SuppressOverlayText)
                             {
                                 this.ActionOverlay.ShowRoomNumber(this._currentLocation.RegionType,
                                     roomNumber + 1, CurrentRegionDef.Length);
@@ -801,7 +801,7 @@ namespace TelraNix.Bastille.Action
             base.Update(gameTime);
         }
 
-        bool SuppessOverlayText { get { return _currentMode != ActionSceneModes.FullCampaign; } }
+        bool SuppressOverlayText { get { return _currentMode != ActionSceneModes.FullCampaign; } }
 
         void CheckForWorldMovement()
         {
@@ -869,7 +869,7 @@ namespace TelraNix.Bastille.Action
             _currentLocation.RegionType = nextRegion;
             _nextLocation.RegionType = nextRegion;
             this.SetRegionDef(_currentWorldDef.GetRegion(nextRegion));
-            if (!SuppessOverlayText)
+            if (!SuppressOverlayText)
             {
                 ActionOverlay.RegionNameNotification(_currentRegionDef.RegionType, _currentRegionDef.LocalizedName);
                 ActionOverlay.Visible = true;

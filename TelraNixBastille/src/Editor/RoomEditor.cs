@@ -40,7 +40,7 @@ namespace TelraNix.Bastille.Editor
         {
             _myRegion = region;
             _thingPropertiesEditor.Region = _myRegion;
-            BackgroundColor = GraphicsProvider.GetBackgroundColorForeTileset(_myRegion.TileSet);
+            BackgroundColor = GraphicsProvider.GetBackgroundColorForTileset(_myRegion.TileSet);
             GraphicsProvider.TileSetID = (int)_myRegion.TileSet;
             ThingSelector.BuildActorsRepresentingThings(_myRegion.RegionType);
             ((Songs)_myRegion.SongID).Play();

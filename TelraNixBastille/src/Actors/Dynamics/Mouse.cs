@@ -36,7 +36,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
             Sprite = AnimationTable[CreaturePoses.Falling];
 
             _walkingWithHatSprite = GraphicsProvider.CreateCreatureSprite(new TileIndex(8, 4, 2, 6));
-            _fallingWitHHatSprite = GraphicsProvider.CreateCreatureSprite(new TileIndex(8, 5));
+            _fallingWithHatSprite = GraphicsProvider.CreateCreatureSprite(new TileIndex(8, 5));
             _idleWithHatSprite = GraphicsProvider.CreateCreatureSprite(new TileIndex(8, 4));
             _sweatDropAppearTimer = 100;
         }
@@ -246,7 +246,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
 		    if (HasHat)
 		    {
                 AnimationTable[CreaturePoses.Walking] = _walkingWithHatSprite;
-                AnimationTable[CreaturePoses.Falling] = _fallingWitHHatSprite;
+                AnimationTable[CreaturePoses.Falling] = _fallingWithHatSprite;
                 AnimationTable[CreaturePoses.Idle] = _idleWithHatSprite;
                 AnimationTable[CreaturePoses.Sleeping] = _sleepingWithHatSprite;
 		    }
@@ -306,7 +306,7 @@ namespace TelraNix.Bastille.Actors.Dynamics
         private int _teleportPoseTimer;
 
 		private Sprite _walkingWithHatSprite;
-	    private Sprite _fallingWitHHatSprite;
+	    private Sprite _fallingWithHatSprite;
 
         private Sprite _walkingSprite;
 		private Sprite _fallingSprite;
